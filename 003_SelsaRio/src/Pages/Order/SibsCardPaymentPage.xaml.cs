@@ -1,0 +1,107 @@
+using SelsaRio.Core;
+using SelsaRio.Pages.PopUps;
+using CommunityToolkit.Maui.Views;
+using RestaurantApp.Cart;
+using RestaurantApp.Model;
+using System;
+using System.Linq;
+using SelsaRio.Resources.Localization;
+
+namespace SelsaRio.Pages.Order;
+
+public partial class SibsCardPaymentPage : ContentPage
+{
+    public string SibsPayment_Url { get; set; }
+    private DateTime OrderDateTime;
+
+    public SibsCardPaymentPage()
+    {
+        InitializeComponent();
+    }
+
+    private async void LoadWebViewSIBS()
+    {
+        PaymentMethodStore sibsPayMethod = SelsaRio.Core.ApplicationManager.Store.PaymentMethods?.FirstOrDefault(query => query.MethodType == PaymentMethodStore.PayMethodType.SIBS_CARD);
+
+        if (SelsaRio.Core.ApplicationManager.Instance.CurrentCart == null || sibsPayMethod == null)
+            return;
+
+        // One timestamp is shared by the payment URL and by the order placed later, keeping both
+        // tied to the same order.
+        OrderDateTime = DateTime.Now;
+
+
+        // Throws on an invalid cart, and inside an async void method the exception is not returned
+        // to the caller.
+        SelsaRio.Core.ApplicationManager.Instance.CurrentCart.Validate(throwException: true);
+
+
+        await Task.Run(() =>
+        {
+            SibsPayment_Url = SelsaRio.Core.ApplicationManager.Instance.CurrentCart.GetSibsURL(sibsPayMethod, OrderDateTime);
+        });
+
+
+        SibsPayment_WebView.Source = SibsPayment_Url;
+
+        if (string.IsNullOrWhiteSpace(SibsPayment_Url))
+            return;
+
+        SibsPayment_WebView.IsVisible = true;
+
+        Loading.IsRunning = false;
+
+        // The handler is attached only after a URL exists, so an empty URL never triggers payment.
+        SibsPayment_WebView.Navigated += new EventHandler<WebNavigatedEventArgs>(WebViewSIBSNavigatedEvent);
+    }
+
+    private async void PayWithSIBS()
+    {
+        ValidationResult result = default;
+
+        await Task.Run(() =>
+        {
+            result = SelsaRio.Core.ApplicationManager.Instance.CurrentCart.OrderAndPaySibs( OrderDateTime);
+        });
+
+        if (result == ValidationResult.PROCESS_OK)
+        {
+            SelsaRio.Core.ApplicationManager.Instance.DeleteCart(SelsaRio.Core.ApplicationManager.Store.store.StoreID);
+            this.ShowPopup(new PaymentSuccessfulPopUp());
+        }
+        else
+        {
+            this.ShowPopup(new AlertPopUp(AppResources.General_ErrorTitle, AppResources.Payment_Error_Message, AppResources.General_Ok));
+            // On failure the page goes back one level after the error popup is shown.
+            Utils.NavigateToPage("..", null, false, isFullPage: false);
+        }
+    }
+
+    private void ContentPage_Loaded(object sender, EventArgs e)
+    {
+        Loading.IsRunning = true;
+        LoadWebViewSIBS();
+    }
+
+    private void WebViewSIBSNavigatedEvent(object sender, WebNavigatedEventArgs e)
+    {
+        // Any navigation whose URL contains this marker, in any letter case, counts as confirmed
+        // payment and places the order.
+        if (e.Url.ToUpperInvariant().Contains("CONFIRMSIBS"))
+        {
+            PayWithSIBS();
+        }
+    }
+
+    private async void BackArrow_Clicked(object sender, EventArgs e)
+    {
+        var pop = Shell.Current.Navigation.NavigationStack.ToArray();
+        // The current page sits on top of the stack and the page below it is removed too, so the
+        // order summary is reached without leaving either payment step behind; this needs at least
+        // two pages on the stack.
+        Shell.Current.Navigation.RemovePage(pop[pop.Count() - 1]);
+        Shell.Current.Navigation.RemovePage(pop[pop.Count() - 2]);
+
+        Utils.NavigateToPage("OrderSummaryPage", null, false, isFullPage: false);
+    }
+}
