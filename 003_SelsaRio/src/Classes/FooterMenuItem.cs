@@ -30,11 +30,11 @@ public class FooterMenuItem
         switch (MenuName)
         {
             case "HOME":
-                Core.Utils.NavigateToPage(nameof(Pages.Highlights.HighlightsPage));
+                Core.Utils.NavigateToPage(nameof(Pages.HighlightsPage));
                 break;
 
             case "PEDIDOS":
-                Core.Utils.NavigateToPage(nameof(Pages.Maps.OrdersMapPage));
+                Core.Utils.NavigateToPage(nameof(Pages.Order.OrdersMapPage));
                 break;
 
             case "CARTÃO":

@@ -32,6 +32,7 @@ namespace SelsaRio.Classes
             Unknown = 0,
             OnHold = 1,
             Processed = 2,
+            Visible = 3,
         }
 
         public event PropertyChangedEventHandler? PropertyChanged;

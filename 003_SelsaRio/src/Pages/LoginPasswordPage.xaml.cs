@@ -2,7 +2,6 @@ using SelsaRio.Core;
 using SelsaRio.Resources.Localization;
 using CommunityToolkit.Maui.Views;
 using System.Threading.Tasks;
-using MauiCSSG;
 using Microsoft.Maui.Layouts;
 using SelsaRio.Pages.PopUps;
 

@@ -2,7 +2,6 @@ using SelsaRio.Core;
 using SelsaRio.Pages.PopUps;
 using SelsaRio.Resources.Localization;
 using CommunityToolkit.Maui.Views;
-using RestaurantApp.Data;
 using RestaurantApp.Loyalty;
 
 namespace SelsaRio.Pages;

@@ -1,4 +1,3 @@
-using RestaurantAppV2.Data;
 using SelsaRio.Core;
 using SelsaRio.Pages.PopUps;
 using SelsaRio.Resources.Localization;

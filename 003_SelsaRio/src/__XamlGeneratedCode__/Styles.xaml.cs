@@ -3,7 +3,6 @@ namespace __XamlGeneratedCode__
     /// <summary>
     /// Resource dictionary built from the Styles XAML file.
     /// </summary>
-    [global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("Resources\\Styles\\Styles.xaml")]
     [Microsoft.Maui.Controls.Xaml.XamlCompilation(Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
     [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
     public partial class __TypeE82D0C6635D782E9 : global::Microsoft.Maui.Controls.ResourceDictionary

@@ -2,7 +2,7 @@ using SelsaRio.Core;
 using SelsaRio.Pages.PopUps;
 using SelsaRio.Resources.Localization;
 using CommunityToolkit.Maui.Views;
-using SymeLioBooking.Unified;
+using WinRestBooking.Unified;
 using ZXing;
 
 namespace SelsaRio.Pages.Card;

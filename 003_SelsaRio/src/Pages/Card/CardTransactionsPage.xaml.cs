@@ -1,9 +1,8 @@
 namespace SelsaRio.Pages.Card;
+using SelsaRio.Core;
 using SelsaRio.Models.Card;
 using SelsaRio.Resources.Localization;
-using SelsaRio.Services.Card;
 using SelsaRio.Services.ConektaService;
-using SelsaRio.Services.ConektaService.GestaoConekta;
 
 public partial class CardTransactionsPage : ContentPage
 {
@@ -255,7 +254,7 @@ public partial class CardTransactionsPage : ContentPage
             SelectionMode = SelectionMode.None,
             VerticalOptions = LayoutOptions.Fill,
             ItemsLayout = new GridItemsLayout(ItemsLayoutOrientation.Vertical) { VerticalItemSpacing = 5 },
-            ItemTemplate = new DataTemplate(LoadTransactionItemTemplate)
+            ItemTemplate = CreateTransactionItemTemplate()
         };
         Grid.SetRow(TransactionItems_CollectionView, 1);
         listContent.Children.Add(TransactionItems_CollectionView);
@@ -467,12 +466,57 @@ public partial class CardTransactionsPage : ContentPage
 
     private async void MyCard_Button_Clicked(object sender, EventArgs e)
     {
-        await Shell.Current.GoToAsync("MyCard");
+        await Shell.Current.GoToAsync("CardMainPage");
     }
 
     private async void Balance_Button_Clicked(object sender, EventArgs e)
     {
-        await Shell.Current.GoToAsync("CardBalanceHistoryPage");
+        await Shell.Current.GoToAsync("CardBalancePage");
+    }
+
+    private async void Refresh_Button_Clicked(object sender, EventArgs e)
+    {
+        TransactionItems_CollectionView.ItemsSource = null;
+        await InicializarFluxo();
+    }
+
+    private async void Home_Tapped(object sender, TappedEventArgs e)
+    {
+        await Utils.NavigateToPage("HighlightsPage");
+    }
+
+    private async void Order_Tapped(object sender, TappedEventArgs e)
+    {
+        await Utils.NavigateToPage("OrdersMapPage");
+    }
+
+    private async void Coupon_Tapped(object sender, TappedEventArgs e)
+    {
+        await Utils.NavigateToPage("CouponsMainPage");
+    }
+
+    private async void Profile_Tapped(object sender, TappedEventArgs e)
+    {
+        await Utils.NavigateToPage("ProfileMainPage");
+    }
+
+    /// <summary>
+    /// Shows the message in place of the list: the card could not be read.
+    /// </summary>
+    private void NoTransactions(string message)
+    {
+        TransactionsHeader.IsVisible = false;
+        NoTransactions_Label.Text = message;
+        NoTransactions_Label.IsVisible = true;
+    }
+
+    /// <summary>
+    /// Shows the message in place of the list: the card has no movements, or they could not be
+    /// loaded.
+    /// </summary>
+    private void NoTransactionsLoaded(string message)
+    {
+        NoTransactions(message);
     }
 
     private async Task LoadTransactions()

@@ -1,6 +1,5 @@
 using SelsaRio.Classes;
 using SelsaRio.Core;
-using SelsaRio.Model;
 using SelsaRio.Resources.Localization;
 using System.ComponentModel;
 using WinRestBooking.Unified;

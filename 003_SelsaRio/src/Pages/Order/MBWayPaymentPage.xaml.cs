@@ -4,7 +4,7 @@ using SelsaRio.Resources.Localization;
 using CommunityToolkit.Maui.Views;
 using RestaurantApp.Cart;
 using static RestaurantApp.Model.PaymentMethodStore;
-using SymeLioBooking.Unified;
+using WinRestBooking.Unified;
 
 namespace SelsaRio.Pages.Order;
 

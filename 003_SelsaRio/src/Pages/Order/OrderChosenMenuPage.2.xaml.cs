@@ -2,11 +2,7 @@ using SelsaRio.Classes;
 using SelsaRio.Controls;
 using SelsaRio.Core;
 using CommunityToolkit.Maui.Views;
-using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Extensions;
 using Microsoft.Extensions.Logging;
-using Plugin.Firebase.CloudMessaging;
-using Plugin.Firebase.CloudMessaging.EventArgs;
 using RestaurantApp;
 using RestaurantApp.Model;
 

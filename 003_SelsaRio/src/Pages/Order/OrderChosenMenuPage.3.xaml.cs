@@ -1,13 +1,10 @@
-using SymeLioBooking;
-using SymeLioBooking.Unified;
+using WinRestBooking.Unified;
 using Microsoft.Maui.Controls;
 using ZXing.Common;
 using SelsaRio.Classes;
-using SelsaRio.Test;
 using SelsaRio.Core;
 using SelsaRio.Resources.Localization;
 using SelsaRio.Pages.PopUps;
-using SelsaRio.Persistence.Maui;
 using System.Threading.Tasks;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.ApplicationModel;
@@ -358,7 +355,7 @@ public partial class OrderChosenMenuPage : ContentPage
         {
             Dictionary<string, object> menuNavParams = new Dictionary<string, object>()
             {
-                { nameof(ChosenProductObject), menuProduct.Product }
+                { "ChosenProductObject", menuProduct.Product }
             };
 
             Utils.NavigateToPage("OrderChosenMenuPage", menuNavParams, false, false);

@@ -1,8 +1,10 @@
 using SelsaRio.Core;
-using SelsaRio.Order.Controls;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Layouts;
 using RestaurantApp.Model;
+using SelsaRio.Pages.Card;
+using SelsaRio.Pages.Coupons;
+using SelsaRio.Pages.Profile;
 
 namespace SelsaRio.Pages.Order;
 

@@ -477,7 +477,7 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable {
                 Span = 2,
                 VerticalItemSpacing = 15
             },
-            ItemTemplate = new DataTemplate(CreateIngredientPersonalizationTemplate)
+            ItemTemplate = CreateIngredientItemTemplate()
         };
         Grid.SetRow(IngredientPersonalization_Collection, 1);
         Ingredient_Personalization_Overlay.Children.Add(IngredientPersonalization_Collection);

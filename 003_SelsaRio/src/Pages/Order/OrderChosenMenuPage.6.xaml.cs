@@ -1,15 +1,10 @@
 using System.Runtime.CompilerServices;
 using SelsaRio.Classes;
 using RestaurantApp;
-using RestaurantApp.Components.ViewModels;
 using RestaurantApp.Model;
-using Section = RestaurantApp.Section;
-using SectionProduct = RestaurantApp.SectionProduct;
 using SectionProductIngredient = RestaurantApp.Model.SectionProductIngredient;
 using SectionProductObject = RestaurantApp.Model.SectionProductObject;
 using MenuLevel = RestaurantApp.Model.MenuLevel;
-using Menu = RestaurantApp.Model.Menu;
-using Contact = RestaurantApp.Model.Contact;
 
 namespace SelsaRio.Pages.Order;
 
@@ -33,7 +28,7 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
         public CombinedMenuLevel(MenuLevel menuLevel) : this(menuLevel, 1) { }
     }
 
-    private async void wait_a_little()
+    private async void ApplyCurrentMenuLevel()
     {
         // Task.Yield hands control back to the caller, so the rest runs as a continuation after
         // the current work, not inline in the calling method.

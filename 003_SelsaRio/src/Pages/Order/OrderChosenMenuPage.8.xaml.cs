@@ -1,10 +1,6 @@
-using SelsaRio.Helpers;
 using SelsaRio.Models;
-using SelsaRio.PopUp;
 using SelsaRio.Pages.Order;
-using SelsaRio.Resources.Fonts;
 using SelsaRio.Resources.Localization;
-using SelsaRio.Services;
 using Microsoft.Maui.Animations;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
@@ -15,12 +11,87 @@ namespace SelsaRio.Pages.Order;
 public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
 {
 
+    /// <summary>
+    /// Builds one option row of the current menu level: picture, name, price and the add button,
+    /// with a divider under it. The row's BindingContext is a MenuPageContentDataTemplate.
+    /// </summary>
+    private object CreateMenuLevelProductTemplate()
+    {
+        var productImage = new Image { Margin = new Thickness(5) };
+        productImage.SetBinding(Image.SourceProperty, "ProductImage", BindingMode.OneTime);
 
-	public OrderChosenMenuPage()
-	{
-        InitializeComponent();
+        var productNameLabel = new Label
+        {
+            FontAttributes = FontAttributes.Bold,
+            HorizontalOptions = LayoutOptions.Start,
+            TextTransform = TextTransform.Uppercase,
+            VerticalOptions = LayoutOptions.Center,
+            Margin = new Thickness(10, 0, 0, 0)
+        };
+        productNameLabel.SetBinding(Label.TextProperty, "Name");
+        Grid.SetColumn(productNameLabel, 1);
 
+        var productPriceLabel = new Label
+        {
+            FontAttributes = FontAttributes.Bold,
+            HorizontalOptions = LayoutOptions.Center,
+            TextTransform = TextTransform.Uppercase,
+            VerticalOptions = LayoutOptions.Center
+        };
+        productPriceLabel.SetBinding(Label.TextProperty, "ProductPrice");
+        Grid.SetColumn(productPriceLabel, 2);
+        if (Resources.TryGetValue("RobotoMicro", out var robotoMicro) || (Application.Current?.Resources.TryGetValue("RobotoMicro", out robotoMicro) ?? false))
+        {
+            productNameLabel.Style = robotoMicro as Style;
+            productPriceLabel.Style = robotoMicro as Style;
+        }
 
+        var productButton = new ImageButton
+        {
+            StyleId = "Product_Button",
+            HorizontalOptions = LayoutOptions.End,
+            Source = ImageSource.FromFile("product_add_icon.png"),
+            VerticalOptions = LayoutOptions.End
+        };
+        productButton.Clicked += MenuProduct_Button_Clicked;
+        Grid.SetRow(productButton, 1);
+        Grid.SetColumn(productButton, 1);
+
+        var buttonGrid = new Grid
+        {
+            Margin = new Thickness(15),
+            ColumnDefinitions = { new ColumnDefinition(GridLength.Star), new ColumnDefinition(new GridLength(5)), new ColumnDefinition(GridLength.Star) },
+            RowDefinitions = { new RowDefinition(GridLength.Star), new RowDefinition(new GridLength(5)), new RowDefinition(GridLength.Star) }
+        };
+        buttonGrid.Children.Add(productButton);
+        Grid.SetColumn(buttonGrid, 3);
+
+        var productGrid = new Grid
+        {
+            HeightRequest = 75,
+            ColumnDefinitions =
+            {
+                new ColumnDefinition(GridLength.Star),
+                new ColumnDefinition(new GridLength(2, GridUnitType.Star)),
+                new ColumnDefinition(GridLength.Star),
+                new ColumnDefinition(GridLength.Star)
+            }
+        };
+        productGrid.Children.Add(productImage);
+        productGrid.Children.Add(productNameLabel);
+        productGrid.Children.Add(productPriceLabel);
+        productGrid.Children.Add(buttonGrid);
+
+        var itemLayout = new StackLayout();
+        itemLayout.Children.Add(productGrid);
+        itemLayout.Children.Add(new BoxView
+        {
+            HeightRequest = 1,
+            Color = Colors.LightGray,
+            HorizontalOptions = LayoutOptions.Fill,
+            VerticalOptions = LayoutOptions.End
+        });
+        return itemLayout;
     }
 
     /// <summary>

@@ -1,7 +1,5 @@
 using RestaurantApp;
-using RestaurantApp.Data;
 using RestaurantApp.Model;
-using RestaurantApp.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,14 +9,10 @@ using Microsoft.Maui;
 using Microsoft.Maui.Storage;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Controls.Compatibility;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Graphics;
-using MAUIUtils.Behaviors;
 using System.Collections.ObjectModel;
 using SelsaRio.Core;
-using static RestaurantApp.Helpers.CancellableIntervalHelper.CancellableInterval;
-using CommunityToolkit.Maui.Core.Extensions;
 using WinRestBooking.Unified;
 using SelsaRio.Classes;
 
@@ -118,7 +112,6 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
 	private MenuPageContentDataTemplate SelectedContent { get; set; }
 	public event EventHandler<IEnumerable<SectionProductObject>> MenuCompleted;
 
-	public SectionProductObject ProductObject { get; set; }
 	/// <summary>
 	/// First throws InvalidOperationException when no cart line has the Id of ProductObject, so
 	/// read this only after the product has been added to the cart.
@@ -132,7 +125,6 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
 	private DataTemplateCollection<MenuLevelDataTemplate> MenuLevelsCollection { get; set; }
 	private ObservableCollection<MenuPageDataTemplate> MenuPagesCollection { get; set; }
 	public int SelectedLevelIndex { get; set; }
-	public bool isSubMenu { get; set; }
 	public bool IsGoBack { get; set; }
 	#endregion
 	private async void LoadMenuLevels()

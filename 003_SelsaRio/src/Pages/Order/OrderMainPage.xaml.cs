@@ -7,7 +7,7 @@ using RestaurantApp;
 using RestaurantApp.Model;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using SymeLioBooking.Unified;
+using WinRestBooking.Unified;
 
 namespace SelsaRio.Pages.Order;
 

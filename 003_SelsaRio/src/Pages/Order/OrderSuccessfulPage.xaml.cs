@@ -2,7 +2,7 @@ using SelsaRio.Core;
 using SelsaRio.Resources.Localization;
 using RestaurantApp.Cart;
 using RestaurantApp.Model;
-using SymeLioBooking.Unified;
+using WinRestBooking.Unified;
 
 namespace SelsaRio.Pages.Order;
 
@@ -210,12 +210,12 @@ public partial class OrderSuccessfulPage : ContentPage
             PaymentMethodName = ChosenPaymentMethod.MethodName;
             switch (ChosenPaymentMethod.MethodType)
             {
-                case PaymentMethodStore.PayMethodType.IntegratedCard:
+                case PaymentMethodStore.PayMethodType.SIBS_CARD:
                     PayMethodVisibility = true;
                     PaymentMethodImageSource = "credit_card_icon_yellow.svg";
                     PaymentMethodName = AppResources.PaymentMethodPopUp_Card;
                     break;
-                case PaymentMethodStore.PayMethodType.MbWay:
+                case PaymentMethodStore.PayMethodType.MBWAY:
                     PaymentMethodImageSource = "mbway_icon.png";
                     PayMethodVisibility = true;
                     PaymentMethodName = AppResources.PaymentMethodPopUp_MBWay;

@@ -225,7 +225,7 @@ public partial class OrderSummaryPage : ContentPage, INotifyPropertyChanged
             VerticalOptions = LayoutOptions.Fill,
             HorizontalOptions = LayoutOptions.Fill,
             ItemsLayout = new GridItemsLayout(ItemsLayoutOrientation.Vertical),
-            ItemTemplate = new DataTemplate(CreateOrderSummaryItem)
+            ItemTemplate = CreateOrderItemTemplate()
         };
         itemsScroll.Content = OrderSummary_CollectionView;
         itemsGrid.Children.Add(itemsScroll);

@@ -1,9 +1,4 @@
 using System.ComponentModel;
-using SelsaRio.iOS.Services.Menu;
-using SelsaRio.Pages.OrderModal;
-using SelsaRio.Services.Notifications;
-using SelsaRio.Viewmodels.Order;
-using SelsaRio.Viewmodels.Order.Item;
 using Microsoft.Maui.Controls.Internals;
 namespace SelsaRio.Pages.Order
 {
@@ -22,7 +17,7 @@ namespace SelsaRio.Pages.Order
                 var itemLayout = new StackLayout();
                 // Each row gets its own NameScope because every row registers the same names, and
                 // one shared scope would reject the second registration of a name.
-                var nameScope = new NameScope();
+                INameScope nameScope = new NameScope();
                 NameScope.SetNameScope(itemLayout, nameScope);
 
                 // Columns split the width 2:1, for example 300 units gives 200 to the product
@@ -107,7 +102,7 @@ namespace SelsaRio.Pages.Order
                     HorizontalOptions = LayoutOptions.Start,
                     VerticalOptions = LayoutOptions.Start,
                     ItemsLayout = new LinearItemsLayout(ItemsLayoutOrientation.Vertical),
-                    ItemTemplate = CreateMenuModificationTemplate()
+                    ItemTemplate = CreateItemNameTemplate()
                 };
                 nameScope.RegisterName("MenuModifications_CollectionView", modificationsCollectionView);
                 // ProductChilds holds the chosen modifications; an empty collection renders no

@@ -9,7 +9,6 @@ using SelsaRio.Pages.PopUps;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices.Sensors;
-using Microsoft.Maui.Maps;
 using RestaurantApp;
 using RestaurantApp.Model;
 
@@ -137,7 +136,7 @@ namespace SelsaRio.Pages.Order
             ApplicationManager.Instance.CreateCart(e.StoreTemplate.StoreId);
             ApplicationManager.Instance.CurrentCart.StoreId = e.StoreTemplate.StoreId;
             // Every delivery type other than TakeAway is treated as dine-in.
-            if (e.Delivery_Type == Cart.DeliveryTypeEnum.TakeAway)
+            if (e.Delivery_Type == RestaurantApp.Cart.DeliveryTypeEnum.TakeAway)
                 ApplicationManager.Instance.CurrentCart.SetTakAway();
             else
                 ApplicationManager.Instance.CurrentCart.SetRestaurant();

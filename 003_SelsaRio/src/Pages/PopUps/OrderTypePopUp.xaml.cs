@@ -59,13 +59,13 @@ public partial class OrderTypePopUp : Popup
     private void EatInRestaurant_Tapped(object sender, TappedEventArgs e)
     {      
         EatInRestaurant_Button.IsEnabled = false;
-        PopupButtonClicked?.Invoke(this, new PopupEventArgs(DeliveryTypeEnum.EatInRestaurant, StoreLocationObject));
+        PopupButtonClicked?.Invoke(this, new PopupEventArgs(DeliveryTypeEnum.EatIn, StoreLocationObject));
         this.Close();
     }
     private void TakeAway_Tapped(object sender, TappedEventArgs e)
     {       
         TakeAway_Button.IsEnabled = false;
-        PopupButtonClicked?.Invoke(this, new PopupEventArgs(DeliveryTypeEnum.Takeaway, StoreLocationObject));
+        PopupButtonClicked?.Invoke(this, new PopupEventArgs(DeliveryTypeEnum.TakeAway, StoreLocationObject));
         this.Close();
     }
 }

@@ -1,6 +1,5 @@
 using SelsaRio.Classes;
 using SelsaRio.Core;
-using SelsaRio.Database;
 using SelsaRio.Pages;
 using CommunityToolkit.Maui.Views;
 using RestaurantApp.Model;
@@ -55,7 +54,7 @@ public partial class PaymentMethodPopUp : Popup
         bool HavePaymentMethods = false;
         // A null PaymentMethods list gives null here, so it counts as the store offering no MB WAY
         // method rather than throwing.
-        var MBWayMethod = ApplicationManager.Store.PaymentMethods?.FirstOrDefault(query => query.MethodType == PaymentMethodStore.PayMethodType.MbwayOnline);
+        var MBWayMethod = ApplicationManager.Store.PaymentMethods?.FirstOrDefault(query => query.MethodType == PaymentMethodStore.PayMethodType.MBWAY);
         if (MBWayMethod != null)
         {
             HavePaymentMethods = true;
@@ -68,7 +67,7 @@ public partial class PaymentMethodPopUp : Popup
             Button_MBWay.IsVisible = false;
         }
 
-        var SibsCardMethod = ApplicationManager.Store.PaymentMethods?.FirstOrDefault(query => query.MethodType == PaymentMethodStore.PayMethodType.CreditDebitCard);
+        var SibsCardMethod = ApplicationManager.Store.PaymentMethods?.FirstOrDefault(query => query.MethodType == PaymentMethodStore.PayMethodType.SIBS_CARD);
         // The card button and the close button share the same grid row, so this method must keep
         // at most one of them visible: the close button shows only when neither method is found.
         if (SibsCardMethod != null)

@@ -2,10 +2,7 @@ using System.ComponentModel;
 using RestaurantApp;
 using SelsaRio.Core;
 using SelsaRio.Resources.Localization;
-using ILoyalty = RestaurantApp.Interfaces.ILoyalty;
-using RestaurantAppV2;
 using CommunityToolkit.Maui.Views;
-using WinRestUnified.RestPortal;
 using WinRestBooking.Unified;
 using SelsaRio.Pages.PopUps;
 

@@ -1,6 +1,6 @@
 using SelsaRio.Core;
 using SelsaRio.Models;
-using SymeLioBooking.Unified;
+using WinRestBooking.Unified;
 
 namespace SelsaRio.Pages.Profile;
 

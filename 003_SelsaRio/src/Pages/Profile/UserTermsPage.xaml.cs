@@ -1,8 +1,7 @@
 using SelsaRio.Core;
 using SelsaRio.Models;
-using SymeLioBooking.Unified;
+using WinRestBooking.Unified;
 using Microsoft.Maui.Controls;
-using SymeLioBooking.Payment;
 
 namespace SelsaRio.Pages.Profile;
 

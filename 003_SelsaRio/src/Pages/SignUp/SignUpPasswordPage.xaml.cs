@@ -1,7 +1,6 @@
 using SelsaRio.Core;
 using SelsaRio.Pages.PopUps;
 using SelsaRio.Resources.Localization;
-using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui.Views;
 using RestaurantApp.Model;
 using RestaurantApp.Model.UserLogin;

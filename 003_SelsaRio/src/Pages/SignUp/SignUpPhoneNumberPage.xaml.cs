@@ -3,10 +3,9 @@ using SelsaRio.Pages.PopUps;
 using SelsaRio.Resources.Localization;
 using CommunityToolkit.Maui.Behaviors;
 using CommunityToolkit.Maui.Views;
-using RestaurantAppV2;
 using System;
 using System.Threading.Tasks;
-using SymeLioBooking.Unified;
+using WinRestBooking.Unified;
 
 namespace SelsaRio.Pages.SignUp;
 

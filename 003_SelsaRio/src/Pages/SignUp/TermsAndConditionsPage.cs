@@ -1,12 +1,7 @@
 using SelsaRio.Core;
-using SelsaRio.Core.Cache;
 using SelsaRio.Pages.PopUps;
 using CommunityToolkit.Maui.Views;
-using DataAccess.DataObjects;
-using DataAccess.Facades;
 using RestaurantApp;
-using RestaurantApp.DataObjects;
-using RestaurantAppV2;
 
 namespace SelsaRio.Pages.SignUp
 {
@@ -41,9 +36,9 @@ namespace SelsaRio.Pages.SignUp
                 // and the web view stays empty.
                 if(terms == null)
                 {
-                    this.ShowPopup(new AlertPopUp(Resources.Localization.AppResources.General_ErrorTitle,
-                                    Resources.Localization.AppResources.Alert_TermsAndConditions_Error, 
-                                    Resources.Localization.AppResources.General_Ok));
+                    this.ShowPopup(new AlertPopUp(SelsaRio.Resources.Localization.AppResources.General_ErrorTitle,
+                                    SelsaRio.Resources.Localization.AppResources.Alert_TermsAndConditions_Error, 
+                                    SelsaRio.Resources.Localization.AppResources.General_Ok));
                     return;
                 }
 

@@ -364,6 +364,12 @@ namespace SelsaRio.Resources.Localization {
             }
         }
         
+        internal static string CardPage_NoCardFound {
+            get {
+                return ResourceManager.GetString("CardPage_NoCardFound", resourceCulture);
+            }
+        }
+        
         internal static string CardPage_QR_Message {
             get {
                 return ResourceManager.GetString("CardPage_QR_Message", resourceCulture);
@@ -397,6 +403,12 @@ namespace SelsaRio.Resources.Localization {
         internal static string CardTransactionsPage_NoTransactions {
             get {
                 return ResourceManager.GetString("CardTransactionsPage_NoTransactions", resourceCulture);
+            }
+        }
+        
+        internal static string CardTransactionsPage_NoTransactions_Error {
+            get {
+                return ResourceManager.GetString("CardTransactionsPage_NoTransactions_Error", resourceCulture);
             }
         }
         
@@ -736,6 +748,12 @@ namespace SelsaRio.Resources.Localization {
             }
         }
         
+        internal static string MyCards_GeneralMsg {
+            get {
+                return ResourceManager.GetString("MyCards_GeneralMsg", resourceCulture);
+            }
+        }
+        
         internal static string NIF_Label {
             get {
                 return ResourceManager.GetString("NIF_Label", resourceCulture);
@@ -775,6 +793,12 @@ namespace SelsaRio.Resources.Localization {
         internal static string NutricionalInfo_PopUp_Title {
             get {
                 return ResourceManager.GetString("NutricionalInfo_PopUp_Title", resourceCulture);
+            }
+        }
+        
+        internal static string OrderFollowPage_OrderHistory {
+            get {
+                return ResourceManager.GetString("OrderFollowPage_OrderHistory", resourceCulture);
             }
         }
         

@@ -1,0 +1,9 @@
+namespace SelsaRio.Pages.Card;
+
+public partial class CardBalancePage : ContentPage
+{
+    public CardBalancePage()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,9 @@
+namespace SelsaRio.Pages;
+
+public partial class HighlightsPage : ContentPage
+{
+    public HighlightsPage()
+    {
+        InitializeComponent();
+    }
+}

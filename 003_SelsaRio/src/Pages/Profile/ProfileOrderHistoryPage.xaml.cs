@@ -1,0 +1,9 @@
+namespace SelsaRio.Pages.Profile;
+
+public partial class ProfileOrderHistoryPage : ContentPage
+{
+    public ProfileOrderHistoryPage()
+    {
+        InitializeComponent();
+    }
+}
