@@ -44,7 +44,7 @@ namespace RestaurantApp.Model
 {
     using RestaurantApp.Cart;
 
-    public class Cart
+    public partial class Cart
     {
         readonly List<CartItem> lines = new();
         int lastLineId;
@@ -60,11 +60,6 @@ namespace RestaurantApp.Model
         public decimal Count => lines.Where(query => !query.ParentId.HasValue).Sum(query => query.Quantity);
 
         public decimal Total => throw new NotImplementedException();
-        public decimal TotalWithDiscount => throw new NotImplementedException();
-        public string ClientTaxNumber { get; set; }
-        public object WinRestRequest { get; set; }
-        public string ShortTransactionId { get; internal set; }
-        public LoyaltyCardInformation LoyaltyCardInformation { get; internal set; }
 
         public void SetTakAway() => DeliveryType = DeliveryTypeEnum.TakeAway;
 
@@ -91,31 +86,6 @@ namespace RestaurantApp.Model
             OnCartChanged();
         }
 
-        public void ResetLoyalty() => throw new NotImplementedException();
-
-        public ValidationResult Validate(bool throwException) => throw new NotImplementedException();
-
-        public ValidationResult ValidateWithLoyalty(bool refresh) => throw new NotImplementedException();
-
-        public void RebateLoyaltyMoney(decimal amount) => throw new NotImplementedException();
-
-        public ValidationResult ApplyLoyalty(bool refresh) => throw new NotImplementedException();
-
-        public ValidationResult OrderAndPayStoreCash(PaymentMethodStore paymentMethod, double cashValue, DateTime orderDate, bool payNow, string observations, string tableNumber, string pagerNumber)
-            => throw new NotImplementedException();
-
-        public ValidationResult OrderAndPayMBWAY(PaymentMethodStore paymentMethod, string phoneNumber, DateTime orderDate) => throw new NotImplementedException();
-
-        public string GetSibsURL(PaymentMethodStore paymentMethod, DateTime orderDate) => throw new NotImplementedException();
-
-        public ValidationResult OrderAndPaySibs(DateTime orderDate) => throw new NotImplementedException();
-
         void OnCartChanged() => CartChanged?.Invoke(this, new CartChangedEventArgs());
-    }
-
-    public class LoyaltyCardInformation
-    {
-        public decimal MoneyBalance { get; set; }
-        public string TaxNumber { get; set; }
     }
 }
