@@ -118,6 +118,8 @@ namespace SelsaRio.Classes
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Price)));
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Visibility)));
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Quantity)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(RemoveItemButtonVisibility)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DecreaseQuantityButtonVisibility)));
         }
         #endregion
     }

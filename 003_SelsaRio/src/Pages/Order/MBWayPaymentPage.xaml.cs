@@ -18,8 +18,8 @@ public partial class MBWayPaymentPage : ContentPage
 	}
 
     /// <summary>
-    /// Runs on the UI thread as async void, so any exception thrown before the awaited Task.Run
-    /// escapes to the caller. Only the order call itself is wrapped in try/catch.
+    /// Runs on the UI thread as async void: an invalid cart is answered by Validate, not thrown,
+    /// so it reaches the error popup. Only the order call itself is wrapped in try/catch.
     /// </summary>
     async void MBWayPayment()
     {
@@ -35,7 +35,7 @@ public partial class MBWayPaymentPage : ContentPage
             return;
         }
 
-        opResult = ApplicationManager.Instance.CurrentCart.Validate(true);
+        opResult = ApplicationManager.Instance.CurrentCart.Validate(false);
 
         if (opResult != ValidationResult.Valid)
         {
@@ -90,10 +90,8 @@ public partial class MBWayPaymentPage : ContentPage
             return;
         }
 
-        // The cart is cleared only after a Valid result, so a failed or thrown payment leaves the
-        // cart intact for a retry.
-        ApplicationManager.Instance.DeleteCart(ApplicationManager.Store.store.StoreID);
-
+        // The cart is kept after a Valid result: the success page reads the order from it and then
+        // empties it. A failed or thrown payment leaves the cart intact for a retry.
         this.ShowPopup(new PaymentSuccessfulPopUp());
     }
 

@@ -161,8 +161,10 @@ namespace SelsaRio.Pages.Order
 
 			}
 
-			// Each load starts from a cart without applied loyalty or a pending request. Any
-			// balance chosen earlier must be chosen again through the Finalize flow.
+			// Each load of the page starts from a cart without applied loyalty or a pending request,
+			// so a balance chosen earlier must be chosen again through the Finalize flow; a reload
+			// while that flow runs keeps what it applied.
+			if (!AskUseCardBalance)
 			await Task.Run(() =>
 			{
 				ApplicationManager.Instance.CurrentCart.ResetLoyalty();
@@ -249,6 +251,7 @@ namespace SelsaRio.Pages.Order
 				if (userChoice)
 				{
 					await LoyaltyUseBalance();
+					return;
 				}
 			}
 			await LoyaltyDontUseBalance();

@@ -66,7 +66,6 @@ public partial class SibsCardPaymentPage : ContentPage
 
         if (result == ValidationResult.PROCESS_OK)
         {
-            SelsaRio.Core.ApplicationManager.Instance.DeleteCart(SelsaRio.Core.ApplicationManager.Store.store.StoreID);
             this.ShowPopup(new PaymentSuccessfulPopUp());
         }
         else
