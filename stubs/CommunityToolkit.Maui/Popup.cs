@@ -3,6 +3,7 @@
 // OpenPopups, which the phone stand-in (stubs/PhoneHost) draws over the page.
 [assembly: XmlnsDefinition("http://schemas.microsoft.com/dotnet/2022/maui/toolkit", "CommunityToolkit.Maui.Views")]
 [assembly: XmlnsDefinition("http://schemas.microsoft.com/dotnet/2022/maui/toolkit", "CommunityToolkit.Maui.Behaviors")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("PhoneHost")]
 
 namespace CommunityToolkit.Maui.Views;
 
@@ -43,6 +44,9 @@ public class Popup : ContentView
         this.result.TrySetResult(result);
         Closed?.Invoke(this, EventArgs.Empty);
     }
+
+    /// <summary>The phone closes the app: its popups go with it, closing nothing.</summary>
+    internal static void Forget() => openPopups.Clear();
 
     /// <summary>A tap outside the popup: it closes with no result unless the popup forbids it.</summary>
     public bool TapOutside()
