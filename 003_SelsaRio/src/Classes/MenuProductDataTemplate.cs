@@ -23,11 +23,11 @@ namespace SelsaRio.Classes
             try
             {
                 var currentManager = ApplicationManager.Instance;
-                // The flattening runs on a worker thread. AddRange appends into the family's own
-                // Products list when that list is not null, so each call grows it again.
+                // The flattening runs on a worker thread, on a copy of the family's Products list,
+                // so a later call does not find the subfamily products in it again.
                 await Task.Run(() => {
                     var subFamilies = productFamily.SubFamilies ?? Enumerable.Empty<SectionProductFamilyObject>().ToList();
-                    var products    = productFamily.Products    ?? Enumerable.Empty<SectionProductObject>().ToList();
+                    var products    = (productFamily.Products ?? Enumerable.Empty<SectionProductObject>()).ToList();
 
                     foreach(var subfamily in subFamilies)
                     {

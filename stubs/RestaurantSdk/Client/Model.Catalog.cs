@@ -1,5 +1,7 @@
 // Stand-in for the restaurant chain's client library: the stores and their catalogue, as the server
 // sends them (see Server/).
+using RestaurantServer;
+
 namespace RestaurantApp.Model
 {
     public class PaymentMethodStore
@@ -24,9 +26,12 @@ namespace RestaurantApp.Model
 
         public TimeSpan GetTimeClose() => TimeSpan.Parse(TimeClose);
 
+        /// <summary>True when one of the hours is for today and the time now lies between its opening and closing.</summary>
         public static bool isOpen(List<StoreBusinessHour> businessHours)
         {
-            throw new NotImplementedException();
+            var now = DateTime.Now;
+            return businessHours?.Any(query => query.DayOfWeek == (int)now.DayOfWeek + 1
+                && TimeSpan.Parse(query.TimeOpen) <= now.TimeOfDay && now.TimeOfDay < query.GetTimeClose()) == true;
         }
     }
 
@@ -140,19 +145,30 @@ namespace RestaurantApp.Model
         [System.Text.Json.Serialization.JsonIgnore]
         public StoreObject Store { get; set; }
 
-        public IEnumerable<SectionProductIngredient> GetIngredients() => throw new NotImplementedException();
+        /// <summary>The product's ingredients, new objects on every call (a change to one stays with it).</summary>
+        public IEnumerable<SectionProductIngredient> GetIngredients() => Server.Current.GetIngredients(Store, product.ProductID);
 
-        public bool HasIngredients(IEnumerable<long> types = null) => throw new NotImplementedException();
+        /// <summary>True when the product has ingredients (of one of the types, when given).</summary>
+        public bool HasIngredients(IEnumerable<long> types = null)
+            => GetIngredients().Any(query => types == null || types.Contains((long)query.IngredientType));
 
-        public IEnumerable<MenuLevel> GetMenu(long storeId, bool refresh = false) => throw new NotImplementedException();
+        /// <summary>The levels of the menu as sold in the store; empty for a product that is no menu.</summary>
+        public IEnumerable<MenuLevel> GetMenu(long storeId, bool refresh = false)
+            => Server.Current.GetMenu(Store?.store.StoreID == storeId ? Store : Server.Current.GetStore(storeId), product.ProductID);
 
-        public IEnumerable<SectionProductObject> GetSuggestions(bool refresh) => throw new NotImplementedException();
+        public IEnumerable<SectionProductObject> GetSuggestions(bool refresh) => Server.Current.GetSuggestions(Store, product.ProductID);
 
-        public IEnumerable<ProductUpgrade> GetProductUpgradeList() => throw new NotImplementedException();
+        public IEnumerable<ProductUpgrade> GetProductUpgradeList() => Server.Current.GetUpgrades(product.ProductID);
 
-        public ProductUpgrade GetProductUpgradeObject() => throw new NotImplementedException();
+        /// <summary>The product's first upgrade, or null.</summary>
+        public ProductUpgrade GetProductUpgradeObject() => GetProductUpgradeList().FirstOrDefault();
 
-        public decimal? GetProductUpgradeValueDiference() => throw new NotImplementedException();
+        /// <summary>What the upgrade costs more than this product, or null without one.</summary>
+        public decimal? GetProductUpgradeValueDiference()
+        {
+            var upgrade = GetProductUpgradeObject();
+            return upgrade == null ? null : Server.Current.GetProduct(Store, upgrade.ProductUpgradeID)?.Price - Price;
+        }
 
         public class ProductInfo
         {

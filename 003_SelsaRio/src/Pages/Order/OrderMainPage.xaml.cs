@@ -90,6 +90,9 @@ public partial class OrderMainPage : ContentPage, INotifyPropertyChanged
     {
         InitializeComponent();
         BindingContext = this;
+        // The category tabs and product rows are built in code (OrderMainPage.4 and .5).
+        MenusHeader_CollectionView.ItemTemplate = new DataTemplate(new MenuCategoryTemplate().LoadDataTemplate);
+        MenuProducts_CollectionView.ItemTemplate = new DataTemplate(LoadProductItemTemplate);
     }
 
     #region Property Management

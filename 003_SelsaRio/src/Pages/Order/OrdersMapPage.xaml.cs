@@ -66,17 +66,17 @@ namespace SelsaRio.Pages.Order
 
         private async Task RequestLocationPermissionAsync()
         {
-            // The customer is only prompted when the permission is not already granted.
-            LocationStatus = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
-
-            if (LocationStatus != PermissionStatus.Granted)
+            try
             {
-                LocationStatus = await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
-            }
+                // The customer is only prompted when the permission is not already granted.
+                LocationStatus = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
 
-            if (LocationStatus == PermissionStatus.Granted)
-            {
-                try
+                if (LocationStatus != PermissionStatus.Granted)
+                {
+                    LocationStatus = await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
+                }
+
+                if (LocationStatus == PermissionStatus.Granted)
                 {
                     // Best accuracy with a 10 second limit. A timeout, an error or a null result
                     // leaves the previously stored location unchanged.
@@ -88,9 +88,9 @@ namespace SelsaRio.Pages.Order
                         ApplicationManager.Instance.SetLocation(userLocation);
                     }
                 }
-                catch (Exception)
-                {
-                }
+            }
+            catch (Exception)
+            {
             }
         }
 
