@@ -14,13 +14,13 @@ namespace PhoneHost;
 static class Device
 {
     /// <summary>Gives Essentials the phone's services.</summary>
-    public static void Install(MainLoop loop, string storageFile, Assembly app, Action<string> launched)
+    public static void Install(MainLoop loop, string storageFile, Assembly app, Action<string> launched, Action<Action> dispatch)
     {
         Hook(typeof(SecureStorage), "SetDefault", new FileSecureStorage(storageFile));
         Hook(typeof(DeviceDisplay), "SetCurrent", new PhoneDisplay());
         Hook(typeof(AppInfo), "SetCurrent", new PhoneAppInfo(app));
         Hook(typeof(Launcher), "SetDefault", new PhoneLauncher(launched));
-        Hook(typeof(MainThread), "SetCustomImplementation", (Func<bool>)(() => loop.IsMainThread), (Action<Action>)(action => loop.Post(action)));
+        Hook(typeof(MainThread), "SetCustomImplementation", (Func<bool>)(() => loop.IsMainThread), dispatch);
     }
 
     static void Hook(Type type, string name, params object[] implementation)

@@ -13,7 +13,7 @@ sealed class MainLoop
     const long ShortQuiet = 300, LongQuiet = 1500;
 
     readonly object gate = new();
-    readonly List<(long Due, Action Work)> queue = new();
+    readonly List<(long Due, int App, Action Work)> queue = new();
     readonly Stopwatch clock = Stopwatch.StartNew();
     readonly AutoResetEvent posted = new(false);
     int asyncVoids;
@@ -23,27 +23,33 @@ sealed class MainLoop
 
     public bool IsMainThread => Thread.CurrentThread == Thread;
 
+    /// <summary>Counts the apps run on this loop; work an app that has ended posts is dropped.</summary>
+    public int App { get; private set; }
+
     /// <summary>Called with an exception that escaped a piece of work.</summary>
     public Action<Exception>? Crashed { get; set; }
 
     long Now => clock.ElapsedMilliseconds;
 
-    public void Post(Action work, TimeSpan delay = default)
+    public void Post(Action work, TimeSpan delay = default, int? app = null)
     {
         lock (gate)
         {
             var due = Now + (long)Math.Max(0, delay.TotalMilliseconds);
             var index = queue.FindIndex(query => query.Due > due);
-            queue.Insert(index < 0 ? queue.Count : index, (due, work));
+            queue.Insert(index < 0 ? queue.Count : index, (due, app ?? App, work));
         }
         posted.Set();
     }
 
-    /// <summary>Drops the queued work and the count of running async void methods (a new app).</summary>
+    /// <summary>The app ends: its queued work and its running async void methods are dropped.</summary>
     public void Clear()
     {
         lock (gate)
+        {
             queue.Clear();
+            App++;
+        }
         asyncVoids = 0;
     }
 
@@ -54,17 +60,19 @@ sealed class MainLoop
     /// <summary>Runs the first piece of work that is due; false when none is.</summary>
     public bool RunOne()
     {
-        Action work;
+        (long Due, int App, Action Work) item;
         lock (gate)
         {
             if (queue.Count == 0 || queue[0].Due > Now)
                 return false;
-            work = queue[0].Work;
+            item = queue[0];
             queue.RemoveAt(0);
         }
+        if (item.App != App)
+            return true;
         try
         {
-            work();
+            item.Work();
         }
         catch (Exception e)
         {
@@ -113,11 +121,21 @@ sealed class MainLoop
 /// <summary>Awaits in the app come back to the main loop; async void methods are counted.</summary>
 sealed class LoopContext(MainLoop loop) : SynchronizationContext
 {
-    public override void Post(SendOrPostCallback d, object? state) => loop.Post(() => d(state));
+    readonly int app = loop.App;
 
-    public override void OperationStarted() => loop.AsyncVoidStarted();
+    public override void Post(SendOrPostCallback d, object? state) => loop.Post(() => d(state), default, app);
 
-    public override void OperationCompleted() => loop.AsyncVoidEnded();
+    public override void OperationStarted()
+    {
+        if (app == loop.App)
+            loop.AsyncVoidStarted();
+    }
+
+    public override void OperationCompleted()
+    {
+        if (app == loop.App)
+            loop.AsyncVoidEnded();
+    }
 
     public override SynchronizationContext CreateCopy() => this;
 }
@@ -125,17 +143,19 @@ sealed class LoopContext(MainLoop loop) : SynchronizationContext
 /// <summary>The dispatcher of the main thread; other threads have none, as on a phone.</summary>
 sealed class LoopDispatcher(MainLoop loop) : IDispatcher, IDispatcherProvider
 {
+    readonly int app = loop.App;
+
     public bool IsDispatchRequired => !loop.IsMainThread;
 
     public bool Dispatch(Action action)
     {
-        loop.Post(action);
+        loop.Post(action, default, app);
         return true;
     }
 
     public bool DispatchDelayed(TimeSpan delay, Action action)
     {
-        loop.Post(action, delay);
+        loop.Post(action, delay, app);
         return true;
     }
 
@@ -147,6 +167,7 @@ sealed class LoopDispatcher(MainLoop loop) : IDispatcher, IDispatcherProvider
 /// <summary>A dispatcher timer whose ticks the main loop serves; also the animation ticker.</summary>
 sealed class LoopTimer(MainLoop loop) : IDispatcherTimer, ITicker
 {
+    readonly int app = loop.App;
     int run;
 
     public TimeSpan Interval { get; set; } = TimeSpan.FromMilliseconds(1000.0 / 60);
@@ -191,5 +212,5 @@ sealed class LoopTimer(MainLoop loop) : IDispatcherTimer, ITicker
             IsRunning = false;
         Tick?.Invoke(this, EventArgs.Empty);
         Fire?.Invoke();
-    }, Interval);
+    }, Interval, app);
 }

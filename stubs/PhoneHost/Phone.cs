@@ -20,8 +20,8 @@ public sealed class Phone : IDisposable
     static Phone? current;
 
     readonly MainLoop loop = new();
-    readonly LoopDispatcher dispatcher;
-    readonly LoopContext context;
+    LoopDispatcher dispatcher;
+    LoopContext context;
     readonly ItemViews itemViews = new();
     readonly ConditionalWeakTable<WebView, string> webAddresses = new();
     readonly TextWriter console = Console.Out;
@@ -39,20 +39,23 @@ public sealed class Phone : IDisposable
         context = new LoopContext(loop);
         loop.Crashed = Crash;
         Console.SetOut(TextWriter.Synchronized(new TeeWriter(console, output)));
-        DispatcherProvider.SetCurrent(dispatcher);
-        Device.Install(loop, storageFile, App, Launch);
+        Device.Install(loop, storageFile, App, Launch, action => dispatcher.Dispatch(action));
     }
 
     /// <summary>A new phone with empty storage, and the restaurant's server started again.</summary>
-    public static Phone Start() => Start(Path.GetTempFileName(), true);
+    public static Phone Start()
+    {
+        current?.Dispose();
+        Server.Restart();
+        return Start(Path.GetTempFileName(), true);
+    }
 
-    /// <summary>A new phone whose secure storage is kept in the file, and the server started again.</summary>
+    /// <summary>A new phone whose secure storage is kept in the file, on the running server.</summary>
     public static Phone Start(string storageFile) => Start(storageFile, false);
 
     static Phone Start(string storageFile, bool temporary)
     {
         current?.Dispose();
-        Server.Restart();
         var phone = current = new Phone(storageFile, temporary);
         try
         {
@@ -98,7 +101,7 @@ public sealed class Phone : IDisposable
         }
         Act(control.Kind switch
         {
-            "button" => ((IButton)control.Element).Clicked,
+            "button" or "imagebutton" => ((IButton)control.Element).Clicked,
             "checkbox" => () => ((CheckBox)control.Element).IsChecked ^= true,
             "tap" => () =>
             {
@@ -107,7 +110,7 @@ public sealed class Phone : IDisposable
             },
             "item" => () => SelectItem(control, control.Index),
             "entry" or "editor" => () => { },
-            _ => throw new ArgumentException($"{target} is a {control.Kind}: {Usage(control.Kind)}"),
+            _ => throw new ArgumentException(Cannot(target, control)),
         });
     }
 
@@ -118,7 +121,7 @@ public sealed class Phone : IDisposable
         {
             InputView input => () => input.Text = text,
             DatePicker date => () => date.Date = DateTime.ParseExact(text, "dd-MM-yyyy", null),
-            _ => throw new ArgumentException($"{target} is a {control.Kind}: {Usage(control.Kind)}"),
+            _ => throw new ArgumentException(Cannot(target, control)),
         });
     }
 
@@ -126,19 +129,22 @@ public sealed class Phone : IDisposable
     public void Enter(string target)
     {
         var control = Find(target);
-        Act(control.Element is Entry entry ? entry.SendCompleted : throw new ArgumentException($"{target} is a {control.Kind}: {Usage(control.Kind)}"));
+        Act(control.Element is Entry entry ? entry.SendCompleted : throw new ArgumentException(Cannot(target, control)));
     }
 
     /// <summary>Picks the picker's or the collection's item at the index.</summary>
     public void Select(string target, int index)
     {
         var control = Find(target);
-        Act(control.Element switch
+        var count = control.Element switch
         {
-            Picker picker when index >= 0 && index < picker.Items.Count => () => picker.SelectedIndex = index,
-            SelectableItemsView when control.Kind == "list" => () => SelectItem(control, index),
-            _ => throw new ArgumentException($"{target} has no item {index} to select"),
-        });
+            Picker picker => picker.Items.Count,
+            SelectableItemsView collection when control.Kind == "list" => Items(collection).Count,
+            _ => throw new ArgumentException(Cannot(target, control)),
+        };
+        if (index < 0 || index >= count)
+            throw new ArgumentException($"{target} has no item {index}");
+        Act(control.Element is Picker choice ? () => choice.SelectedIndex = index : () => SelectItem(control, index));
     }
 
     /// <summary>Swipes the view and invokes its swipe items.</summary>
@@ -147,14 +153,14 @@ public sealed class Phone : IDisposable
         var control = Find(target);
         Act(control.Element is SwipeView swipe
             ? () => { foreach (var item in new[] { swipe.LeftItems, swipe.RightItems, swipe.TopItems, swipe.BottomItems }.SelectMany(query => query).ToList()) item.OnInvoked(); }
-            : throw new ArgumentException($"{target} is a {control.Kind}: {Usage(control.Kind)}"));
+            : throw new ArgumentException(Cannot(target, control)));
     }
 
     /// <summary>Pulls the view down to refresh it.</summary>
     public void Refresh(string target)
     {
         var control = Find(target);
-        Act(control.Element is RefreshView refresh ? () => refresh.IsRefreshing = true : throw new ArgumentException($"{target} is a {control.Kind}: {Usage(control.Kind)}"));
+        Act(control.Element is RefreshView refresh ? () => refresh.IsRefreshing = true : throw new ArgumentException(Cannot(target, control)));
     }
 
     /// <summary>The web view's page moves on to the address, as a payment gateway's page does.</summary>
@@ -162,7 +168,7 @@ public sealed class Phone : IDisposable
     {
         var control = Find(target);
         if (control.Element is not WebView web)
-            throw new ArgumentException($"{target} is a {control.Kind}: {Usage(control.Kind)}");
+            throw new ArgumentException(Cannot(target, control));
         Act(() =>
         {
             var source = new UrlWebViewSource { Url = address };
@@ -229,9 +235,12 @@ public sealed class Phone : IDisposable
     /// </summary>
     void Boot()
     {
+        OnMain(CloseApp);
+        dispatcher = new LoopDispatcher(loop);
+        context = new LoopContext(loop);
+        DispatcherProvider.SetCurrent(dispatcher);
         OnMain(() =>
         {
-            CloseApp();
             var mauiApp = SelsaRio.MauiProgram.CreateMauiApp();
             var mauiContext = new PhoneContext(mauiApp.Services, dispatcher, new AnimationManager(new LoopTimer(loop)));
             var app = mauiApp.Services.GetRequiredService<IApplication>();
@@ -328,19 +337,19 @@ public sealed class Phone : IDisposable
             ?? throw new ArgumentException($"no element {target} on the screen");
     }
 
+    internal static List<object> Items(ItemsView collection) => collection.ItemsSource?.Cast<object>().Where(query => query != null).ToList() ?? new();
+
     static void SelectItem(Control control, int index)
     {
         var collection = (SelectableItemsView)control.Element;
-        var items = collection.ItemsSource?.Cast<object>().Where(query => query != null).ToList() ?? new();
-        if (index < 0 || index >= items.Count)
-            throw new ArgumentException($"the list has no item {index}");
+        var items = Items(collection);
         if (collection.SelectionMode == SelectionMode.Multiple)
             collection.SelectedItems.Add(items[index]);
         else
             collection.SelectedItem = items[index];
     }
 
-    static string Usage(string kind) => kind switch
+    static string Cannot(string target, Control control) => $"{target} ({control.Kind}) does not take that: {control.Kind switch
     {
         "entry" or "editor" or "date" => "type into it",
         "picker" or "list" => "select an index",
@@ -348,7 +357,7 @@ public sealed class Phone : IDisposable
         "refresh" => "refresh it",
         "web" => "navigate it to an address",
         _ => "tap it",
-    };
+    }}";
 
     void Launch(string address)
     {
@@ -360,7 +369,7 @@ public sealed class Phone : IDisposable
     {
         crashes.Add(crash);
         Console.WriteLine($"!! crash: {crash.GetType().FullName}: {crash.Message}");
-        foreach (var line in (crash.StackTrace ?? "").Split('\n').Take(4))
+        foreach (var line in (crash.StackTrace ?? "").Split('\n').Where(query => query.TrimStart().StartsWith("at ")).Take(4))
             Console.WriteLine("     " + line.Trim());
     }
 

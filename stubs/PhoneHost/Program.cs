@@ -4,7 +4,7 @@
 using PhoneHost;
 
 var storage = Environment.GetEnvironmentVariable("PHONE_STORAGE");
-using var phone = storage == "" ? Phone.Start() : Phone.Start(storage ?? Path.Combine(Path.GetTempPath(), "selsario-phone-storage.json"));
+using var phone = Phone.Start(storage == "" ? Path.GetTempFileName() : storage ?? Path.Combine(Path.GetTempPath(), "selsario-phone-storage.json"));
 while (Console.ReadLine() is string line)
 {
     var words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);

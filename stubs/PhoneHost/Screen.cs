@@ -84,7 +84,7 @@ sealed class Screen
                     Line(depth, LabelText(label));
                 break;
             case Button button:
-                Add(depth, button, "button", Quote(button.Text));
+                Add(depth, button, "button", string.IsNullOrEmpty(button.Text) ? (button.ImageSource as FileImageSource)?.File ?? "" : Quote(button.Text));
                 break;
             case ImageButton image:
                 Add(depth, image, "imagebutton", (image.Source as FileImageSource)?.File ?? "(image)");
@@ -146,7 +146,7 @@ sealed class Screen
 
     void DrawItems(ItemsView collection, int depth)
     {
-        var items = collection.ItemsSource?.Cast<object>().Where(query => query != null).ToList() ?? new();
+        var items = Phone.Items(collection);
         var selectable = collection is SelectableItemsView { SelectionMode: not SelectionMode.None } ? (SelectableItemsView)collection : null;
         if (selectable != null)
             Add(depth, collection, "list", $"({items.Count} items)");
