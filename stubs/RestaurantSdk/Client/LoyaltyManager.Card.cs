@@ -5,14 +5,21 @@ namespace RestaurantApp.Loyalty
 {
     public partial class LoyaltyManager
     {
-        public decimal? GetConvertedPoints() => throw new NotImplementedException();
+        /// <summary>The card balance of the signed-in client; null without a session.</summary>
+        public decimal? GetConvertedPoints() => Server.Current.GetBalance(manager.SessionToken);
 
-        public CardStatistic GetCardStatisticDiscounts(bool refresh) => throw new NotImplementedException();
+        /// <summary>What the signed-in client saved with the card; null without a session.</summary>
+        public CardStatistic GetCardStatisticDiscounts(bool refresh)
+            => Server.Current.GetSavings(manager.SessionToken) is { } savings ? new CardStatistic { Discount = savings } : null;
 
-        public ActiveVoucherResult CreateForExternalVoucher(string code, bool refresh) => throw new NotImplementedException();
+        /// <summary>Credits the voucher of the code on the signed-in client's card.</summary>
+        public ActiveVoucherResult CreateForExternalVoucher(string code, bool refresh)
+            => Server.Current.RedeemVoucher(manager.SessionToken, code) ? ActiveVoucherResult.IsValid : ActiveVoucherResult.IsNotValid;
 
-        public IEnumerable<LoyaltyChallenge> GetClientChallenges(bool refresh) => throw new NotImplementedException();
+        public IEnumerable<LoyaltyChallenge> GetClientChallenges(bool refresh) => Server.Current.GetChallenges(manager.SessionToken);
 
-        public IEnumerable<LoyaltyTransaction> GetTransactions(string cardCode, DateTime from) => throw new NotImplementedException();
+        /// <summary>The movements since the date of the card (null: the signed-in client's), newest first.</summary>
+        public IEnumerable<LoyaltyTransaction> GetTransactions(string cardCode, DateTime from)
+            => Server.Current.GetTransactions(manager.SessionToken, cardCode, from);
     }
 }

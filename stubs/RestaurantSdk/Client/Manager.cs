@@ -54,6 +54,8 @@ namespace RestaurantApp
         {
             SessionToken = token;
             SecureStorage.Default.SetAsync(SessionKey, token).GetAwaiter().GetResult();
+            SecureStorage.Default.SetAsync("auth_token", token).GetAwaiter().GetResult();
+            SecureStorage.Default.SetAsync("conekta_customer_id", Server.Current.GetClient(token).CodCartao).GetAwaiter().GetResult();
         }
 
         public void UserLogout()
@@ -61,6 +63,8 @@ namespace RestaurantApp
             SessionToken = null;
             LoyaltyManager.Client = null;
             SecureStorage.Default.Remove(SessionKey);
+            SecureStorage.Default.Remove("auth_token");
+            SecureStorage.Default.Remove("conekta_customer_id");
         }
     }
 }

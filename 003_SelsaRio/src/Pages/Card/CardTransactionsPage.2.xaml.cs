@@ -27,7 +27,7 @@ namespace SelsaRio.Pages.Card
                         new ColumnDefinition(GridLength.Star),
                         new ColumnDefinition(GridLength.Star),
                         new ColumnDefinition(GridLength.Star),
-                        new ColumnDefinition(new GridLength(0.5, GridUnitType.Absolute))
+                        new ColumnDefinition(GridLength.Star)
                     },
                     Margin = new Thickness(0, 0, 0, 10),
                     RowDefinitions =
