@@ -137,9 +137,8 @@ public partial class CardMainPage : ContentPage
 
         await Task.Run(() =>
          {
-             // A null entry text throws here before the popup, leaving result unused and the
-             // overlay on.
-             result = ApplicationManager.Instance.LoyaltyManager.CreateForExternalVoucher(VoucherCode_Entry.Text.Trim(), false);
+             // An entry left empty has no text: no code, so the error popup.
+             result = ApplicationManager.Instance.LoyaltyManager.CreateForExternalVoucher(VoucherCode_Entry.Text?.Trim(), false);
             
          });
 
