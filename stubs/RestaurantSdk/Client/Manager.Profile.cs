@@ -5,7 +5,8 @@ namespace RestaurantApp
 {
     public partial class Manager
     {
-        public bool ForgetClient() => throw new NotImplementedException();
+        /// <summary>Deletes the signed-in client's account on the server (the right to be forgotten).</summary>
+        public bool ForgetClient() => RestaurantServer.Server.Current.ForgetClient(SessionToken);
 
         public IEnumerable<CmsBooking> GetCms(int brandId, string section) => RestaurantServer.Server.Current.GetBrandTexts(brandId, section);
     }

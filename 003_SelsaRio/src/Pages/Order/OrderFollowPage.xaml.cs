@@ -369,7 +369,7 @@ namespace SelsaRio.Pages.Order
                 Margin = new Thickness(0, 20, 0, 0),
                 VerticalOptions = LayoutOptions.Fill,
                 ItemsLayout = new GridItemsLayout(ItemsLayoutOrientation.Vertical),
-                ItemTemplate = new DataTemplate(LoadTransactionItemTemplate)
+                ItemTemplate = new DataTemplate(LoadOrderItemTemplate)
             };
             Grid.SetRow(TransactionItems_CollectionView, 1);
             historyGrid.Children.Add(TransactionItems_CollectionView);
@@ -486,6 +486,9 @@ namespace SelsaRio.Pages.Order
         /// </summary>
         private async void ContentPage_Loaded(object sender, EventArgs e)
         {
+            // The first load of the history; later loads follow the store's events.
+            OnABContentChangedEvent();
+
             if (!string.IsNullOrWhiteSpace(EventViewModel.GetFinalMessageFromPedidoRealizado))
             {
                 try

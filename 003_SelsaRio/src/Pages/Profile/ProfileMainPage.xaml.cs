@@ -21,14 +21,14 @@ public partial class ProfileMainPage : ContentPage
             if (option)
             {
                 Dispatcher.Dispatch(() => EnableLoadingOverlay());
-                DeleteAccount();
+                await DeleteAccount();
             }
         }
 
         Dispatcher.Dispatch(() => TurnOffLoadingOverlay());
     }
 
-    async void DeleteAccount()
+    async Task DeleteAccount()
     {    
         bool forgotten = false;
 
