@@ -1,4 +1,5 @@
 using SelsaRio.Core;
+using WinRestBooking.Unified;
 
 namespace SelsaRio.Pages.Profile;
 
@@ -10,7 +11,9 @@ public partial class ProfileOrderHistoryPage : ContentPage
     /// </summary>
     async Task LoadOrders()
     {
-        var orders = await Task.Run(() => ApplicationManager.Instance.LoyaltyManager.GetClientOrders());
+        var orders = (await Task.Run(() => ApplicationManager.Instance.LoyaltyManager.GetClientOrders()))
+            .Select(order => new { order.Number, order.StoreName, Date = order.Date.ToString("dd/MM/yyyy"), Total = UnifiedUtils.GetCurrencyString(order.Total, "pt-PT") })
+            .ToList();
 
         Dispatcher.Dispatch(() =>
         {
