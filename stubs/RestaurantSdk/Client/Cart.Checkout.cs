@@ -51,7 +51,7 @@ namespace RestaurantApp.Model
             var client = SessionToken == null ? null : Server.Current.GetClient(SessionToken);
             LoyaltyCardInformation = client == null ? null : new LoyaltyCardInformation
             {
-                MoneyBalance = Server.Current.GetCardBalance(SessionToken),
+                MoneyBalance = Server.Current.GetBalance(SessionToken) ?? 0m,
                 TaxNumber = client.Contribuinte,
             };
             return ValidationResult.OK;
@@ -70,8 +70,7 @@ namespace RestaurantApp.Model
         /// </summary>
         public ValidationResult ApplyLoyalty(bool refresh)
         {
-            if (loyaltyRebate < 0 || loyaltyRebate > Total
-                || loyaltyRebate > 0 && (SessionToken == null || loyaltyRebate > Server.Current.GetCardBalance(SessionToken)))
+            if (loyaltyRebate < 0 || loyaltyRebate > Total || loyaltyRebate > (Server.Current.GetBalance(SessionToken) ?? 0m))
                 return ValidationResult.Invalid;
             appliedRebate = loyaltyRebate;
             return ValidationResult.OK;

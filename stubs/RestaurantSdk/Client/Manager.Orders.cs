@@ -32,7 +32,7 @@ namespace RestaurantApp
         /// <summary>Starts an empty cart for the store; it becomes CurrentCart.</summary>
         public Model.Cart CreateCart(long storeId)
         {
-            CurrentCart = new Model.Cart { StoreId = storeId, Store = GetStore(storeId) };
+            CurrentCart = new Model.Cart { StoreId = storeId, Store = GetStore(storeId), Manager = this };
             return CurrentCart;
         }
 

@@ -21,17 +21,6 @@ namespace RestaurantServer
         /// <summary>Whether card payments at the SIBS gateway go through. Only tests set it.</summary>
         public bool CardGatewayApproves { get; set; }
 
-        /// <summary>The signed-in client's card balance (0 without one).</summary>
-        public decimal GetCardBalance(string token)
-        {
-            var account = SessionAccount(token);
-            return account == null ? 0m : Balance(account);
-        }
-
-        /// <summary>What purchases earned, less the balance spent, plus the vouchers credited.</summary>
-        static decimal Balance(Account account)
-            => account.Movements.Sum(query => query.BalanceEarned - query.BalanceUsed) + account.Credits.Sum(query => query.Value);
-
         /// <summary>Sends an MB WAY payment request to the phone and waits for the answer: true when paid.</summary>
         public bool PayByMbWay(string phone, decimal amount)
         {

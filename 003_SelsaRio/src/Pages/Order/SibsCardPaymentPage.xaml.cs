@@ -31,9 +31,10 @@ public partial class SibsCardPaymentPage : ContentPage
         OrderDateTime = DateTime.Now;
 
 
-        // Throws on an invalid cart, and inside an async void method the exception is not returned
-        // to the caller.
-        SelsaRio.Core.ApplicationManager.Instance.CurrentCart.Validate(throwException: true);
+        // An invalid cart stops the load, as a missing cart or method does above: thrown inside
+        // this async void method, the exception would end the app.
+        if (SelsaRio.Core.ApplicationManager.Instance.CurrentCart.Validate(throwException: false) != ValidationResult.Valid)
+            return;
 
 
         await Task.Run(() =>

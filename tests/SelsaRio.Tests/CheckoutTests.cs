@@ -1,0 +1,166 @@
+using PhoneHost;
+using RestaurantServer;
+using SelsaRio.Core;
+using SelsaRio.Pages.Order;
+
+namespace SelsaRio.Tests
+{
+    [Collection("Phone")]
+    public class CheckoutTests
+    {
+        static Server.Account Client => Server.Current.FindAccount("912345678");
+
+        /// <summary>
+        /// Signed in, take-away at Selsa Rio Colombo with the burgers of the tapped add buttons
+        /// (10: Selsa Burger 6,50 €, 12: Selsa Frango 6,00 €), on the summary; the card has 10,12 €.
+        /// </summary>
+        static Phone AtSummary(params string[] addButtons)
+        {
+            var phone = ProfileTests.SignedIn("OrdersMapPage");
+            phone.Tap("1");
+            phone.Tap("Para levar");
+            phone.Select("MenusHeader_CollectionView", 1);
+            foreach (var button in addButtons)
+                phone.Tap(button);
+            phone.Tap("FinalizeOrder_Button");
+            return phone;
+        }
+
+        /// <summary>From the summary: Finalize, the answer to using the balance, and the NIF popup's button.</summary>
+        static void Checkout(Phone phone, string useBalance, string taxNumberButton = "Não")
+        {
+            phone.Tap("FinalizeOrder_Button");
+            Assert.Contains("10,12 €", phone.Screen);
+            phone.Tap(useBalance);
+            Assert.Contains("\"123456789\" #VatNumberEntry", phone.Screen);
+            phone.Tap(taxNumberButton);
+        }
+
+        [Fact]
+        public void SummaryShowsTheCartAndFollowsItsChanges()
+        {
+            using var phone = AtSummary("10", "12");
+            Assert.Contains("Av. Lusíada, Centro Colombo", phone.Screen);
+            Assert.Contains("SELSA FRANGO", phone.Screen);
+            Assert.DoesNotContain("DecreaseQuantity_Button", phone.Screen);
+
+            phone.Tap("IncreaseQuantity_Button");
+            Assert.Contains("19,00 €", phone.Screen);
+            phone.Tap("DecreaseQuantity_Button");
+            Assert.Contains("12,50 €", phone.Screen);
+            Assert.DoesNotContain("DecreaseQuantity_Button", phone.Screen);
+            phone.Tap("RemoveProduct_Button");
+            Assert.DoesNotContain("SELSA BURGER", phone.Screen);
+            Assert.Contains("6,00 €", phone.Screen);
+
+            phone.Tap("MenuButton_Home");
+            phone.Tap("Sim");
+            Assert.IsType<Pages.HighlightsPage>(phone.CurrentPage);
+            Assert.Equal(0, ApplicationManager.Instance.CurrentCart.Count);
+        }
+
+        [Fact]
+        public void OrderPaidByTheBalanceIsPlacedShownAndTheCartEmptied()
+        {
+            using var phone = AtSummary("10");
+            phone.Tap("FinalizeOrder_Button");
+            phone.Tap("Sim");
+            phone.Type("VatNumberEntry", "234567898");
+            phone.Tap("Continuar");
+
+            var screen = phone.WaitFor("NºA1043");
+            Assert.Contains("0,00 €", screen);
+            Assert.Contains("Para levar", screen);
+            Assert.Contains("123456789", screen);
+            var order = Client.Orders[^1];
+            Assert.Equal(("A1043", 6.50m, 6.50m, 0m, "234567898"), (order.Number, order.Total, order.BalanceUsed, order.Paid, order.TaxNumber));
+            Assert.Equal(3.62m, Server.Balance(Client));
+            Assert.Empty(ApplicationManager.Instance.CurrentCart.Lines);
+        }
+
+        [Theory]
+        [InlineData("Sim", "2,38 €")]
+        [InlineData("Não", "12,50 €")]
+        public void BalanceAnswerSetsWhatIsLeftToPay(string useBalance, string toPay)
+        {
+            using var phone = AtSummary("10", "12");
+            Checkout(phone, useBalance);
+
+            Assert.Contains("\"MB WAY\" #Button_MBWay", phone.Screen);
+            Assert.Contains("\"Cartão bancário\" #Button_Card", phone.Screen);
+            Assert.Equal(toPay, Assert.IsType<OrderSummaryPage>(phone.CurrentPage).TotalPriceValue);
+            Assert.Null(ApplicationManager.Instance.CurrentCart.ClientTaxNumber);
+        }
+
+        [Fact]
+        public void MbWayChecksThePhoneAndShowsTheDeclinedPayment()
+        {
+            using var phone = AtSummary("10", "12");
+            Checkout(phone, "Não");
+            phone.Tap("Button_MBWay");
+            phone.Type("PhoneNumberEntry", "812345678");
+            phone.Tap("Button_Pay");
+            Assert.Contains("Número inválido", phone.Screen);
+            phone.Tap("Fechar");
+
+            phone.Type("PhoneNumberEntry", "912345678");
+            phone.Tap("Button_Pay");
+            Assert.Contains("MB WAY to 912345678: pedido de pagamento de 12,50 €", phone.Output);
+            Assert.Contains("Não foi possível concluir o pagamento", phone.Screen);
+            phone.Tap("OK");
+            Assert.Contains("#Button_Pay", phone.Screen);
+            Assert.Single(Client.Orders);
+        }
+
+        [Fact]
+        public void MbWayAnswersAnEmptyCartWithItsErrorPopup()
+        {
+            using var phone = AtSummary();
+            phone.Go("MBWayPaymentPage");
+            phone.Type("PhoneNumberEntry", "912345678");
+            phone.Tap("Button_Pay");
+            Assert.Contains("Não foi possível concluir o pagamento", phone.Screen);
+        }
+
+        [Fact]
+        public void MbWayApprovedPlacesTheOrderAndShowsIt()
+        {
+            using var phone = AtSummary("10", "12");
+            Server.Current.MbWayApproves = true;
+            Checkout(phone, "Sim");
+            phone.Tap("Button_MBWay");
+            phone.Type("PhoneNumberEntry", "912345678");
+            phone.Tap("Button_Pay");
+            phone.Tap("Continuar");
+
+            var screen = phone.WaitFor("NºA1043");
+            Assert.Contains("2,38 €", screen);
+            Assert.Equal((10.12m, 2.38m), (Client.Orders[^1].BalanceUsed, Client.Orders[^1].Paid));
+            Assert.Equal(0.12m, Server.Balance(Client));
+            Assert.Empty(ApplicationManager.Instance.CurrentCart.Lines);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void CardPaymentIsTakenOnTheGatewayConfirmation(bool approves)
+        {
+            using var phone = AtSummary("10", "12");
+            Server.Current.CardGatewayApproves = approves;
+            Checkout(phone, "Sim");
+            phone.Tap("Button_Card");
+            Assert.Contains("url https://pagamentos.sibs.test/pagamento/", phone.Screen);
+            phone.Navigate("SibsPayment_WebView", "https://pagamentos.sibs.test/3ds");
+            Assert.Single(Client.Orders);
+
+            phone.Navigate("SibsPayment_WebView", "https://pagamentos.sibs.test/CONFIRMSIBS");
+            Assert.Contains(approves ? "Continuar" : "Não foi possível concluir o pagamento", phone.Screen);
+            Assert.Equal(approves ? 2 : 1, Client.Orders.Count);
+            if (!approves)
+            {
+                phone.Tap("OK");
+                Assert.IsType<OrderSummaryPage>(phone.CurrentPage);
+            }
+        }
+    }
+}
