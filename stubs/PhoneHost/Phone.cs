@@ -14,6 +14,7 @@ namespace PhoneHost;
 public sealed class Phone : IDisposable
 {
     static readonly FieldInfo LoadedHandlers = typeof(VisualElement).GetField("_loaded", BindingFlags.Instance | BindingFlags.NonPublic)!;
+    static readonly MethodInfo RouteKeys = typeof(Routing).GetMethod("GetRouteKeys", BindingFlags.Static | BindingFlags.NonPublic)!;
     static readonly MethodInfo SendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!;
     static readonly Assembly App = typeof(SelsaRio.MauiProgram).Assembly;
     static Dictionary<FieldInfo, object?>? freshStatics;
@@ -34,9 +35,10 @@ public sealed class Phone : IDisposable
 
     Phone(string storageFile, bool temporary)
     {
-        temporaryStorage = temporary ? storageFile : null;
         dispatcher = new LoopDispatcher(loop);
+        DispatcherProvider.SetCurrent(dispatcher);
         context = new LoopContext(loop);
+        temporaryStorage = temporary ? storageFile : null;
         loop.Crashed = Crash;
         Console.SetOut(TextWriter.Synchronized(new TeeWriter(console, output)));
         Device.Install(loop, storageFile, App, Launch, action => dispatcher.Dispatch(action));
@@ -183,7 +185,11 @@ public sealed class Phone : IDisposable
 
     /// <summary>Opens a route, as a link into the app would.</summary>
     public void Go(string route, IDictionary<string, object>? query = null)
-        => Act(async () => await (Shell.Current ?? throw new InvalidOperationException("the app has no shell")).GoToAsync(route, query ?? new Dictionary<string, object>()));
+    {
+        if (!((HashSet<string>)RouteKeys.Invoke(null, null)!).Contains(route.Split('?')[0]))
+            throw new ArgumentException($"the app has no route {route}");
+        Act(async () => await (Shell.Current ?? throw new InvalidOperationException("the app has no shell")).GoToAsync(route, query ?? new Dictionary<string, object>()));
+    }
 
     /// <summary>The back button: it closes a popup that allows it, else goes back in the app.</summary>
     public void Back() => Act(() =>
