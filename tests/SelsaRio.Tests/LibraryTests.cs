@@ -114,7 +114,7 @@ namespace SelsaRio.Tests
 
                 Log.ForceFlush();
                 foreach (var text in new[] { "Order checkout", "Card payment", "Payment sent to the gateway", "Card declined" })
-                    Assert.True(Received(text), text);
+                    Assert.True(SpinWait.SpinUntil(() => Received(text), 10000), text);
                 Assert.True(SpinWait.SpinUntil(() => Received("Written outside any span"), 10000));
             }
             finally
