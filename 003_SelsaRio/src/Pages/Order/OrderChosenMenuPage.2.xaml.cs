@@ -24,9 +24,9 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
             // edited, and the user is sent straight back.
             var mainPageParameters = new Dictionary<string, object>
             {
-                { "chosenRestaurant", OrderMainPage.ChosenRestaurant }
+                { "ChosenRestaurant", OrderMainPage.ChosenRestaurant }
             };
-            Utils.NavigateToPage(nameof(OrderMainPage), mainPageParameters);
+            Utils.NavigateToPage("..", mainPageParameters);
             return;
         }
 
@@ -269,9 +269,9 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
         ProductAdded = true;
         var pageParameters = new Dictionary<string, object>
         {
-            { "chosenRestaurant", OrderMainPage.ChosenRestaurant }
+            { "ChosenRestaurant", OrderMainPage.ChosenRestaurant }
         };
 
-        Utils.NavigateToPage(nameof(OrderMainPage), pageParameters);
+        Utils.NavigateToPage("..", pageParameters);
     }
 }

@@ -181,6 +181,7 @@ public partial class OrderChosenMenuPage : ContentPage
                     // The cart line being edited is removed from the cart after its children are
                     // fetched.
                     if (CartItem != null) { ApplicationManager.Instance.CurrentCart.Remove(CartItem, true, false); }
+                    FinishMenus();
                 }
             }
         }
@@ -231,11 +232,11 @@ public partial class OrderChosenMenuPage : ContentPage
 
     private void DisableControls()
     {
-        Dont_Customize_Button.IsEnabled = true;
-        Nutricional_Info_Button.IsEnabled = true;
-        CancelIngredientPersonalization_Button.IsEnabled = true;
-        FinishIngredientPersonalization_Button.IsEnabled = true;
-        Summary_Icon_Button.IsEnabled = true;
+        Dont_Customize_Button.IsEnabled = false;
+        Nutricional_Info_Button.IsEnabled = false;
+        CancelIngredientPersonalization_Button.IsEnabled = false;
+        FinishIngredientPersonalization_Button.IsEnabled = false;
+        Summary_Icon_Button.IsEnabled = false;
 
         MenuButton_Home.IsEnabled = false;
         MenuButton_Order.IsEnabled = false;

@@ -113,10 +113,9 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
 	public event EventHandler<IEnumerable<SectionProductObject>> MenuCompleted;
 
 	/// <summary>
-	/// First throws InvalidOperationException when no cart line has the Id of ProductObject, so
-	/// read this only after the product has been added to the cart.
+	/// The cart line that has the Id of ProductObject (the line being edited), or null.
 	/// </summary>
-	private CartItem CartItem => ((Manager)ApplicationManager.Instance).CurrentCart.Lines.First(query => { return query.Id == ProductObject.Id; });
+	private CartItem CartItem => ((Manager)ApplicationManager.Instance).CurrentCart.Lines.FirstOrDefault(query => { return query.Id == ProductObject.Id; });
 	private List<MenuIngredientDataTemplate> ChosenProductIngredients { get; set; }
 	private List<NutricionalInfoDataTemplate> ProductNutricionalInfo { get; set; }
 	public List<CombinedMenuLevel> MenuLevels { get; set; }
