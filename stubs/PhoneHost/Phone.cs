@@ -98,7 +98,7 @@ public sealed class Phone : IDisposable
         }
         Act(control.Kind switch
         {
-            "button" => ((IButton)control.Element).Clicked,
+            "button" or "imagebutton" => ((IButton)control.Element).Clicked,
             "checkbox" => () => ((CheckBox)control.Element).IsChecked ^= true,
             "tap" => () =>
             {
