@@ -125,6 +125,7 @@ namespace RestaurantApp.Model
                 ProductIngredients = ingredients ?? product.GetIngredients().ToList(),
             };
             lines.Add(line);
+            product.Id = line.Id;
             foreach (var level in Server.Current.GetMenu(Store, line.ProductId).Where(query => query.Products.Count == 1))
                 AddLine(level.Products[0], 1, null, line);
             return line;

@@ -137,6 +137,8 @@ namespace RestaurantApp.Model
         public ProductStoreInfo productStore { get; set; }
         public List<ProductImage> images { get; set; } = new();
         public List<SectionProductNutritionalValue> NutritionalValues { get; set; }
+
+        /// <summary>The id of the cart line this object was last added as (0 before it is added).</summary>
         public int Id { get; set; }
         public decimal? Price { get; set; }
         public bool IsMenu { get; set; }
