@@ -1,6 +1,4 @@
-using PhoneHost;
 using RestaurantServer;
-using SelsaRio.Core;
 using SelsaRio.Pages.Card;
 using SelsaRio.Pages.Coupons;
 
@@ -9,21 +7,12 @@ namespace SelsaRio.Tests;
 [Collection("Phone")]
 public class CardTests
 {
-    /// <summary>A phone whose client is signed in, on the page of the route.</summary>
-    internal static Phone SignedIn(string route)
-    {
-        var phone = Phone.Start();
-        Assert.True(ApplicationManager.Instance.LoyaltyManager.Login("912345678", "Selsa2026"));
-        phone.Go(route);
-        return phone;
-    }
-
     static Server.Account Client => Server.Current.FindAccount("912345678");
 
     [Fact]
     public void CardShowsNumberQrBalanceAndSavingsAndRefreshReloadsThem()
     {
-        using var phone = SignedIn("CardMainPage");
+        using var phone = ProfileTests.SignedIn("CardMainPage");
         // Earned 6,62 − used 1,50 + voucher 5,00; saved 1,50.
         Assert.Contains("[QR 912345678 29x29]", phone.WaitFor("Nº 912345678"));
         Assert.Contains("button \"10,12\"", phone.Screen);
@@ -39,7 +28,7 @@ public class CardTests
     [Fact]
     public void VoucherCreditsItsValueOnceAndOtherCodesAreRefused()
     {
-        using var phone = SignedIn("CardMainPage");
+        using var phone = ProfileTests.SignedIn("CardMainPage");
         string Redeem(string code)
         {
             if (code != null)
@@ -63,7 +52,7 @@ public class CardTests
     [Fact]
     public void MovementsShowStoreDateValueAndDiscountOrNoTransactions()
     {
-        using var phone = SignedIn("CardMainPage");
+        using var phone = ProfileTests.SignedIn("CardMainPage");
         phone.Tap("Transactions_Button");
         var screen = phone.WaitFor("Selsa Rio Gaia");
         var saldanha = $"- Selsa Rio Saldanha\n    1,50\n    18,50\n    {DateTime.Today.AddDays(-12):d}";
@@ -79,7 +68,7 @@ public class CardTests
     [Fact]
     public void BalancePageShowsTheBalanceInTheCard()
     {
-        using var phone = SignedIn("CardMainPage");
+        using var phone = ProfileTests.SignedIn("CardMainPage");
         phone.Tap("Balance_Button");
         var screen = phone.WaitFor("Saldo em cartão");
         Assert.Contains("button \"10,12\"", screen);
@@ -89,7 +78,7 @@ public class CardTests
     [Fact]
     public void TabsAndBottomBarMoveBetweenTheCardPages()
     {
-        using var phone = SignedIn("CardMainPage");
+        using var phone = ProfileTests.SignedIn("CardMainPage");
         phone.Tap("Balance_Button");
         Assert.IsType<CardBalancePage>(phone.CurrentPage);
         phone.Tap("Transactions_Button");

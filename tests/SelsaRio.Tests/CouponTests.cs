@@ -1,4 +1,3 @@
-using PhoneHost;
 using RestaurantApp;
 using RestaurantServer;
 using SelsaRio.Classes;
@@ -14,7 +13,7 @@ public class CouponTests
     [Fact]
     public void ChallengesShowTheProgressOfTheClientsActivityAndRefreshReloadsIt()
     {
-        using var phone = CardTests.SignedIn("CouponsMainPage");
+        using var phone = ProfileTests.SignedIn("CouponsMainPage");
         var screen = phone.WaitFor("Cliente habitual");
         Assert.Contains("\"Cliente habitual | Oferta: | 50 pts | Progresso | 5 | /10\"\n    progress 50%", screen);
         Assert.Contains("\"Gastar 200 € | Oferta: | 100 pts | Progresso | 132 | /200\"\n    progress 66%", screen);
@@ -30,7 +29,7 @@ public class CouponTests
     [Fact]
     public void TappingAChallengeShowsItsDetailsAndBackReturns()
     {
-        using var phone = CardTests.SignedIn("CouponsMainPage");
+        using var phone = ProfileTests.SignedIn("CouponsMainPage");
         phone.WaitFor("Gastar 200 €");
         phone.Tap("3");
         var screen = phone.WaitFor("Acumule 200 € em compras");
@@ -45,7 +44,7 @@ public class CouponTests
     [Fact]
     public void BottomBarReachesTheOtherTabs()
     {
-        using var phone = CardTests.SignedIn("CouponsMainPage");
+        using var phone = ProfileTests.SignedIn("CouponsMainPage");
         phone.Tap("MenuButton_Card");
         Assert.IsType<CardMainPage>(phone.CurrentPage);
         phone.Tap("MenuButton_Coupons");
