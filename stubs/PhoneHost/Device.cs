@@ -3,6 +3,7 @@
 // SetCurrent hooks as a phone's platform code would: secure storage kept in a file, the display,
 // the main thread, the app's own information and the launcher. Permissions has no such hook and
 // keeps throwing, as on a phone whose manifest lacks the permission.
+using System.Globalization;
 using System.Reflection;
 using System.Text.Json;
 using Microsoft.Maui.ApplicationModel;
@@ -16,6 +17,8 @@ static class Device
     /// <summary>Gives Essentials the phone's services.</summary>
     public static void Install(MainLoop loop, string storageFile, Assembly app, Action<string> launched, Action<Action> dispatch)
     {
+        // The phone's language and region: Portugal.
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.GetCultureInfo("pt-PT");
         Hook(typeof(SecureStorage), "SetDefault", new FileSecureStorage(storageFile));
         Hook(typeof(DeviceDisplay), "SetCurrent", new PhoneDisplay());
         Hook(typeof(AppInfo), "SetCurrent", new PhoneAppInfo(app));
