@@ -5,10 +5,11 @@ namespace RestaurantApp.Loyalty
 {
     public partial class LoyaltyManager
     {
-        public IEnumerable<Pergunta> GetSurveyQuestions(int surveyId) => throw new NotImplementedException();
+        public IEnumerable<Pergunta> GetSurveyQuestions(int surveyId) => Server.Current.GetSurveyQuestions(surveyId);
 
-        public List<LoyaltyTransaction> GetTransactionsWithItemsDetails(string cardCode, DateTime from) => throw new NotImplementedException();
+        /// <summary>The visits on the card (null: the signed-in client's) since the date, with their ratings.</summary>
+        public List<LoyaltyTransaction> GetTransactionsWithItemsDetails(string cardCode, DateTime from) => Server.Current.GetVisits(manager.SessionToken, cardCode, from);
 
-        public void SendSurveyResponse(List<Resposta> answers) => throw new NotImplementedException();
+        public void SendSurveyResponse(List<Resposta> answers) => Server.Current.SaveSurveyAnswers(manager.SessionToken, answers);
     }
 }

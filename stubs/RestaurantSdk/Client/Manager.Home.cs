@@ -1,11 +1,12 @@
 // Stand-in for the restaurant chain's client library: the client's inbox.
 using RestaurantApp.Model;
+using RestaurantServer;
 
 namespace RestaurantApp
 {
     public partial class Manager
     {
-        public List<InboxMessage> GetInboxMessages(bool refresh) => throw new NotImplementedException();
+        public List<InboxMessage> GetInboxMessages(bool refresh) => Server.Current.GetInboxMessages(SessionToken);
     }
 }
 
@@ -18,9 +19,10 @@ namespace RestaurantApp.Model
         public DateTime CreationDate { get; set; }
         public string LinkPathIcon { get; set; }
 
+        /// <summary>Takes the message out of the signed-in client's inbox on the server.</summary>
         public void ArchiveMessage(Manager manager)
         {
-            throw new NotImplementedException();
+            Server.Current.ArchiveInboxMessage(manager.SessionToken, MessageID);
         }
     }
 }

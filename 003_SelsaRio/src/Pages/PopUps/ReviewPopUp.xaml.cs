@@ -82,6 +82,8 @@ public partial class ReviewPopUp : CommunityToolkit.Maui.Views.Popup, INotifyPro
     {
         Transaction_id = transaction_id;
         InitializeComponent();
+        // Only the two buttons close it, so the page always hears back and clears its overlay.
+        CanBeDismissedByTappingOutsideOfPopup = false;
         // The popup binds to itself, so star images and ButtonYesIsEnabled bind to properties of
         // this class.
         this.BindingContext = this;
