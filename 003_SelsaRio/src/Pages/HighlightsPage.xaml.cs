@@ -65,7 +65,7 @@ public partial class HighlightsPage : ContentPage
     private async void Notifications_Button_Clicked(object sender, EventArgs e)
     {
         EnableLoadingOverlay();
-        await Utils.NavigateToPage("HomeNotificationsPage");
+        await Utils.NavigateToPage("HomeNotificationsPage", null, false, true);
     }
 
     private void Home_Tapped(object sender, TappedEventArgs e)

@@ -99,7 +99,7 @@ public partial class HighlightsInfoPage : ContentPage, INotifyPropertyChanged
         EnableLoadingOverlay();
         DisableControls();
         Back_Arrow.IsEnabled = false;
-        await Utils.NavigateToPage("HighlightsPage");
+        await Utils.NavigateToPage("..");
         Back_Arrow.IsEnabled = true;
     }
     private async void Home_Tapped(object sender, TappedEventArgs e)
