@@ -10,18 +10,13 @@ namespace SelsaRio.Tests
     {
         static Server.Account Client => Server.Current.FindAccount("912345678");
 
-        /// <summary>
-        /// Signed in, take-away at Selsa Rio Colombo with the burgers of the tapped add buttons
-        /// (10: Selsa Burger 6,50 €, 12: Selsa Frango 6,00 €), on the summary; the card has 10,12 €.
-        /// </summary>
-        static Phone AtSummary(params string[] addButtons)
+        /// <summary>Signed in, take-away at Selsa Rio Saldanha with the burgers, on the summary; the card has 10,12 €.</summary>
+        static Phone AtSummary(params string[] burgers)
         {
-            var phone = ProfileTests.SignedIn("OrdersMapPage");
-            phone.Tap("1");
-            phone.Tap("Para levar");
-            phone.Select("MenusHeader_CollectionView", 1);
-            foreach (var button in addButtons)
-                phone.Tap(button);
+            var phone = OrderTests.OpenStore();
+            Assert.True(ApplicationManager.Instance.LoyaltyManager.Login("912345678", "Selsa2026"));
+            foreach (var burger in burgers)
+                OrderTests.AddProduct(phone, "HAMBÚRGUERES", burger);
             phone.Tap("FinalizeOrder_Button");
             return phone;
         }
@@ -39,8 +34,8 @@ namespace SelsaRio.Tests
         [Fact]
         public void SummaryShowsTheCartAndFollowsItsChanges()
         {
-            using var phone = AtSummary("10", "12");
-            Assert.Contains("Av. Lusíada, Centro Colombo", phone.Screen);
+            using var phone = AtSummary("SELSA BURGER", "SELSA FRANGO");
+            Assert.Contains("Av. Fontes Pereira de Melo 42", phone.Screen);
             Assert.Contains("SELSA FRANGO", phone.Screen);
             Assert.DoesNotContain("DecreaseQuantity_Button", phone.Screen);
 
@@ -62,7 +57,7 @@ namespace SelsaRio.Tests
         [Fact]
         public void OrderPaidByTheBalanceIsPlacedShownAndTheCartEmptied()
         {
-            using var phone = AtSummary("10");
+            using var phone = AtSummary("SELSA BURGER");
             phone.Tap("FinalizeOrder_Button");
             phone.Tap("Sim");
             phone.Type("VatNumberEntry", "234567898");
@@ -83,7 +78,7 @@ namespace SelsaRio.Tests
         [InlineData("Não", "12,50 €")]
         public void BalanceAnswerSetsWhatIsLeftToPay(string useBalance, string toPay)
         {
-            using var phone = AtSummary("10", "12");
+            using var phone = AtSummary("SELSA BURGER", "SELSA FRANGO");
             Checkout(phone, useBalance);
 
             Assert.Contains("\"MB WAY\" #Button_MBWay", phone.Screen);
@@ -95,7 +90,7 @@ namespace SelsaRio.Tests
         [Fact]
         public void MbWayChecksThePhoneAndShowsTheDeclinedPayment()
         {
-            using var phone = AtSummary("10", "12");
+            using var phone = AtSummary("SELSA BURGER", "SELSA FRANGO");
             Checkout(phone, "Não");
             phone.Tap("Button_MBWay");
             phone.Type("PhoneNumberEntry", "812345678");
@@ -125,7 +120,7 @@ namespace SelsaRio.Tests
         [Fact]
         public void MbWayApprovedPlacesTheOrderAndShowsIt()
         {
-            using var phone = AtSummary("10", "12");
+            using var phone = AtSummary("SELSA BURGER", "SELSA FRANGO");
             Server.Current.MbWayApproves = true;
             Checkout(phone, "Sim");
             phone.Tap("Button_MBWay");
@@ -145,7 +140,7 @@ namespace SelsaRio.Tests
         [InlineData(true)]
         public void CardPaymentIsTakenOnTheGatewayConfirmation(bool approves)
         {
-            using var phone = AtSummary("10", "12");
+            using var phone = AtSummary("SELSA BURGER", "SELSA FRANGO");
             Server.Current.CardGatewayApproves = approves;
             Checkout(phone, "Sim");
             phone.Tap("Button_Card");
