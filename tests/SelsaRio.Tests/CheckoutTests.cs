@@ -21,14 +21,14 @@ namespace SelsaRio.Tests
             return phone;
         }
 
-        /// <summary>From the summary: Finalize, the answer to using the balance, and the NIF popup's button.</summary>
-        static void Checkout(Phone phone, string useBalance, string taxNumberButton = "Não")
+        /// <summary>From the summary: Finalize, the answer to using the balance, and "Não" to the NIF.</summary>
+        static void Checkout(Phone phone, string useBalance)
         {
             phone.Tap("FinalizeOrder_Button");
             Assert.Contains("10,12 €", phone.Screen);
             phone.Tap(useBalance);
             Assert.Contains("\"123456789\" #VatNumberEntry", phone.Screen);
-            phone.Tap(taxNumberButton);
+            phone.Tap("Não");
         }
 
         [Fact]
