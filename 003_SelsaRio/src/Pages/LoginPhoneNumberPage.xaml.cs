@@ -41,6 +41,7 @@ public partial class LoginPhoneNumberPage : ContentPage
                 // Sign-up reads the number from a static property instead of navigation
                 // parameters, so it must be set before navigating.
                 SignUpPhoneNumberPage.UserPhoneNumber = userPhone;
+                AppLoginSignUpMainsPages.LoginSignUpPage.IsLogin = true;
                 await Utils.NavigateToPage(nameof(PhoneNumberErrorPage));
                 Dispatcher.Dispatch(TurnOffLoadingOverlay);
             }

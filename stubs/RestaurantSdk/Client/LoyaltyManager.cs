@@ -31,11 +31,22 @@ namespace RestaurantApp.Loyalty
 
         public bool UserResetPasswordSms(string phone) => Server.Current.SendResetCode(phone);
 
+        /// <summary>Changes the signed-in client's password with the code sent by SMS, and keeps the new session.</summary>
         public ChangePasswordResult ChangePassword(string code, string newPassword)
-            => Server.Current.ChangePassword(manager.SessionToken, code, newPassword) ? ChangePasswordResult.Success : ChangePasswordResult.GeneralError;
+        {
+            var token = Server.Current.ChangePassword(manager.SessionToken, code, newPassword);
+            if (token == null)
+                return ChangePasswordResult.GeneralError;
+            manager.KeepSession(token);
+            return ChangePasswordResult.Success;
+        }
 
         /// <summary>True when the phone already has an account; otherwise a sign-up code is sent and given back.</summary>
-        public bool UsersExist(string phone, out string validationCode) => throw new NotImplementedException();
+        public bool UsersExist(string phone, out string validationCode)
+        {
+            validationCode = Server.Current.SendSignUpCode(phone);
+            return validationCode == null;
+        }
 
         public Cms GetCMSByID(int id) => Server.Current.GetCms(id);
 

@@ -2,6 +2,8 @@
 using System.Security.Cryptography;
 using System.Text;
 using RestaurantApp;
+using RestaurantApp.Model.UserLogin;
+using WinRestBooking.Unified;
 
 namespace RestaurantServer
 {
@@ -88,16 +90,54 @@ namespace RestaurantServer
 
         /// <summary>
         /// Sets a new password for the client signed in with the code that was sent to it; the code
-        /// is used up.
+        /// is used up. Gives back the client's new session token, or null when nothing changed.
         /// </summary>
-        public bool ChangePassword(string token, string code, string newPassword)
+        public string ChangePassword(string token, string code, string newPassword)
         {
             var account = SessionAccount(token);
             if (account == null || string.IsNullOrEmpty(newPassword)
                 || !resetCodes.TryGetValue(account.Card.Telemovel, out var sent) || sent.Code != code || !sent.UsedToLogin)
-                return false;
+                return null;
             resetCodes.Remove(account.Card.Telemovel);
             account.Password = newPassword;
+            return SessionToken(account);
+        }
+
+        /// <summary>
+        /// Sends a new sign-up code to a phone that has no account and gives it back; null for a
+        /// phone that has one.
+        /// </summary>
+        public string SendSignUpCode(string phone)
+        {
+            if (FindAccount(phone) != null)
+                return null;
+            var code = NewCode();
+            SendSms(phone, $"O seu código de registo é {code}");
+            return code;
+        }
+
+        /// <summary>
+        /// Stores a new client with a new card, coded as the data's: 2800 and the phone number.
+        /// False for an invalid phone, a phone that already has an account, or no password.
+        /// </summary>
+        public bool Register(UserLoginRegister user)
+        {
+            if (!UnifiedUtils.ValidatePortuguesePhoneNumber(user.PhoneNumber) || FindAccount(user.PhoneNumber) != null
+                || string.IsNullOrEmpty(user.Password))
+                return false;
+            accounts.Add(new Account
+            {
+                Card = new LoyaltyClient
+                {
+                    CodCartao = "2800" + user.PhoneNumber,
+                    Nome = user.Name,
+                    Email = user.Email,
+                    Telemovel = user.PhoneNumber,
+                    Contribuinte = user.TaxID,
+                    Dn = user.Birthdate,
+                },
+                Password = user.Password,
+            });
             return true;
         }
 

@@ -42,6 +42,7 @@ public partial class SignUpPhoneNumberPage : ContentPage
         
         if (!string.IsNullOrWhiteSpace(card))
         {
+            AppLoginSignUpMainsPages.LoginSignUpPage.IsLogin = false;
             await Utils.NavigateToPage("PhoneNumberErrorPage");
         }
         else
