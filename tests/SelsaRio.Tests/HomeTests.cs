@@ -67,8 +67,7 @@ namespace SelsaRio.Tests
             phone.WaitFor("Este sábado o Selsa Rio Saldanha");
             phone.Tap("10");
             Assert.IsType<HomeNotificationsPage>(phone.CurrentPage);
-            // What the challenges page does once open is the coupons area's.
-            Record.Exception(() => phone.Tap("8"));
+            phone.Tap("8");
             Assert.IsType<CouponsMainPage>(phone.CurrentPage);
             phone.Back();
 
@@ -122,8 +121,7 @@ namespace SelsaRio.Tests
             using var phone = LoggedIn();
             foreach (var (tile, page) in new[] { ("MenuButton_Order", typeof(OrdersMapPage)), ("MenuButton_Card", typeof(CardMainPage)), ("MenuButton_Coupons", typeof(CouponsMainPage)), ("MenuButton_Profile", typeof(ProfileMainPage)) })
             {
-                // What each tab does once open is its own area's.
-                Record.Exception(() => phone.Tap(tile));
+                phone.Tap(tile);
                 Assert.IsType(page, phone.CurrentPage);
                 phone.Back();
                 phone.WaitFor("SALDO EM DOBRO");

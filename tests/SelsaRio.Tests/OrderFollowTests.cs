@@ -26,8 +26,7 @@ namespace SelsaRio.Tests
         public void OrderFollowPageBottomBarReachesEachTab(string tab, string page)
         {
             using var phone = ProfileTests.SignedIn("OrderFollowPage");
-            // Only where the tab leads is checked: the other tabs' own loading is their areas'.
-            Record.Exception(() => phone.Tap(tab));
+            phone.Tap(tab);
             Assert.Equal(page, phone.CurrentPage?.GetType().Name);
         }
 

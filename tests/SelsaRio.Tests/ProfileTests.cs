@@ -69,8 +69,7 @@ namespace SelsaRio.Tests
 
             phone.Tap(menuButton);
             phone.WaitFor(text);
-            // Only where the tab leads is checked: the card page's own loading is the card area's.
-            Record.Exception(() => phone.Tap("MenuButton_Card"));
+            phone.Tap("MenuButton_Card");
             Assert.Equal("CardMainPage", phone.CurrentPage?.GetType().Name);
         }
 
