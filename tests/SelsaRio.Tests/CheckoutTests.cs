@@ -88,6 +88,17 @@ namespace SelsaRio.Tests
         }
 
         [Fact]
+        public void StoreWithoutMbWayOrCardShowsTheNoMethodsText()
+        {
+            using var phone = AtSummary("SELSA BURGER", "SELSA FRANGO");
+            ApplicationManager.Store.PaymentMethods.RemoveAll(query => query.MethodType != RestaurantApp.Model.PaymentMethodStore.PayMethodType.ONLINE);
+            Checkout(phone, "Não");
+
+            Assert.Contains("Não existem métodos de pagamento disponíveis.", phone.Screen);
+            Assert.DoesNotContain("#Button_MBWay", phone.Screen);
+        }
+
+        [Fact]
         public void MbWayChecksThePhoneAndShowsTheDeclinedPayment()
         {
             using var phone = AtSummary("SELSA BURGER", "SELSA FRANGO");
