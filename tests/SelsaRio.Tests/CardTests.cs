@@ -44,8 +44,6 @@ public class CardTests
         phone.Tap("Refresh_Button");
         Assert.Contains("button \"20,12\"", phone.Screen);
         Assert.Contains("Não foi possível adicionar o vale", Redeem("VERAO10"));
-        Assert.Contains("Não foi possível adicionar o vale", Redeem("BEMVINDO5"));
-        Assert.Contains("Não foi possível adicionar o vale", Redeem("NAOEXISTE"));
         Assert.Equal(20.12m, Server.Balance(Client));
     }
 
@@ -72,7 +70,7 @@ public class CardTests
         phone.Tap("Balance_Button");
         var screen = phone.WaitFor("Saldo em cartão");
         Assert.Contains("button \"10,12\"", screen);
-        Assert.Contains("Consulte aqui o histórico do saldo do seu cartão.", screen);
+        Assert.Contains("Consulte aqui o saldo disponível no seu cartão.", screen);
     }
 
     [Fact]

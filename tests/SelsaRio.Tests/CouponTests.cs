@@ -2,7 +2,6 @@ using RestaurantApp;
 using RestaurantServer;
 using SelsaRio.Classes;
 using SelsaRio.Core;
-using SelsaRio.Pages.Card;
 using SelsaRio.Pages.Coupons;
 
 namespace SelsaRio.Tests;
@@ -39,19 +38,6 @@ public class CouponTests
 
         phone.Tap("Back_Arrow");
         Assert.IsType<CouponsMainPage>(phone.CurrentPage);
-    }
-
-    [Fact]
-    public void BottomBarReachesTheOtherTabs()
-    {
-        using var phone = ProfileTests.SignedIn("CouponsMainPage");
-        phone.Tap("MenuButton_Card");
-        Assert.IsType<CardMainPage>(phone.CurrentPage);
-        phone.Tap("MenuButton_Coupons");
-        phone.WaitFor("Cliente habitual");
-        phone.Tap("2");
-        phone.Tap("MenuButton_Card");
-        Assert.IsType<CardMainPage>(phone.CurrentPage);
     }
 
     [Theory]

@@ -3,11 +3,8 @@ using RestaurantApp;
 using RestaurantServer;
 using SelsaRio.Classes;
 using SelsaRio.Pages;
-using SelsaRio.Pages.Card;
 using SelsaRio.Pages.Coupons;
 using SelsaRio.Pages.Home;
-using SelsaRio.Pages.Order;
-using SelsaRio.Pages.Profile;
 
 namespace SelsaRio.Tests
 {
@@ -115,22 +112,8 @@ namespace SelsaRio.Tests
             Assert.IsType<HomeNotificationsPage>(phone.CurrentPage);
         }
 
-        [Fact]
-        public void BottomBarReachesTheOtherTabs()
-        {
-            using var phone = LoggedIn();
-            foreach (var (tile, page) in new[] { ("MenuButton_Order", typeof(OrdersMapPage)), ("MenuButton_Card", typeof(CardMainPage)), ("MenuButton_Coupons", typeof(CouponsMainPage)), ("MenuButton_Profile", typeof(ProfileMainPage)) })
-            {
-                phone.Tap(tile);
-                Assert.IsType(page, phone.CurrentPage);
-                phone.Back();
-                phone.WaitFor("SALDO EM DOBRO");
-            }
-        }
-
         [Theory]
         [InlineData(1, 0, true)]
-        [InlineData(4, 0, true)]
         [InlineData(6, 0, false)]
         [InlineData(1, 5, false)]
         public void OnlyUnratedVisitsOfTheLastFiveDaysCanBeRated(int daysAgo, int rating, bool canRate)

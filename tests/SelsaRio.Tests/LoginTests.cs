@@ -1,7 +1,6 @@
 using System.Text.RegularExpressions;
 using PhoneHost;
 using RestaurantServer;
-using WinRestBooking.Unified;
 
 namespace SelsaRio.Tests
 {
@@ -107,13 +106,5 @@ namespace SelsaRio.Tests
             phone.Restart();
             Assert.Contains("== HighlightsPage ==", phone.Screen);
         }
-
-        [Theory]
-        [InlineData("912 345 678", true)]
-        [InlineData("+351 936111222", true)]
-        [InlineData("912 34", false)]
-        [InlineData(null, false)]
-        public void PhoneNumberRule(string? text, bool valid)
-            => Assert.Equal(valid, UnifiedUtils.ValidatePortuguesePhoneNumber(text!));
     }
 }

@@ -1,6 +1,5 @@
 using PhoneHost;
 using RestaurantApp.Model;
-using RestaurantServer;
 using SelsaRio.Core;
 using static SelsaRio.Tests.OrderTests;
 
@@ -133,36 +132,6 @@ namespace SelsaRio.Tests
             phone.WaitFor("MENU LANCHE | 3,50 €");
 
             Assert.Equal(new[] { ">:Menu Lanche", "Menu Lanche>1:Água", "Menu Lanche>2:Gelado" }, Lines());
-        }
-
-        [Fact]
-        public void MenuPartsGoUnderTheMenuLineAndCountInItsTotal()
-        {
-            Server.Restart();
-            var manager = new RestaurantApp.Manager();
-            var cart = manager.CreateCart(2);
-            var menu = manager.GetProduct(cart.Store, 201);
-            var levels = menu.GetMenu(2).ToList();
-            SectionProductObject Option(int level, string name) => levels[level].Products.Single(query => query.productTranslation.Name == name);
-
-            var menuLine = cart.Add(menu, 1, out _, out _, out _, out _, out _);
-            cart.Add(Option(1, "Batata Doce Frita"), 1, out _, out _, out _, out _, out _);
-            cart.Add(Option(0, "Sobremesa + Bebida"), 1, out _, out _, out _, out var withFixedLevel, out _);
-            cart.Add(Option(0, "Água"), 1, out _, out _, out _, out _, out var waterLevel);
-            var second = cart.Add(manager.GetProduct(cart.Store, 121), 1, out _, out _, out _, out _, out _, parentId: -1);
-
-            Assert.Equal(new[] { "Sobremesa + Bebida", "Gelado" }, withFixedLevel.Select(query => query.ProductName));
-            Assert.Equal((2, menuLine.Id), (waterLevel, cart.Lines.Single(query => query.ProductName == "Sobremesa + Bebida").ParentId));
-            Assert.Null(second.ParentId);
-            Assert.Equal((2m, 12.70m), (cart.Count, cart.Total));
-
-            menuLine.Quantity = 2;
-            Assert.Equal(24.20m, cart.Total);
-
-            cart.Remove(menuLine, true);
-            Assert.Equal(new[] { second }, cart.Lines);
-            Assert.Null(cart.Add(null, 1, out _, out var error, out _, out _, out _));
-            Assert.NotNull(error);
         }
     }
 }

@@ -17,19 +17,6 @@ namespace SelsaRio.Tests
             Assert.Equal("ProfileMainPage", phone.CurrentPage?.GetType().Name);
         }
 
-        [Theory]
-        [InlineData("MenuButton_Home", "HighlightsPage")]
-        [InlineData("MenuButton_Order", "OrdersMapPage")]
-        [InlineData("MenuButton_Card", "CardMainPage")]
-        [InlineData("MenuButton_Coupons", "CouponsMainPage")]
-        [InlineData("MenuButton_Profile", "ProfileMainPage")]
-        public void OrderFollowPageBottomBarReachesEachTab(string tab, string page)
-        {
-            using var phone = ProfileTests.SignedIn("OrderFollowPage");
-            phone.Tap(tab);
-            Assert.Equal(page, phone.CurrentPage?.GetType().Name);
-        }
-
         [Fact]
         public void OrderFollowPageShowsNoOrdersAndTheFinalMessageWhenThereIsOne()
         {

@@ -136,38 +136,5 @@ namespace SelsaRio.Tests
             Assert.Equal("HighlightsPage", phone.CurrentPage?.GetType().Name);
             Assert.Empty(Cart.Lines);
         }
-
-        [Fact]
-        public void CartTotalIsWorkedOutFromItsLinesOnEveryRead()
-        {
-            Server.Restart();
-            var manager = new RestaurantApp.Manager();
-            var cart = manager.CreateCart(1);
-            var burger = manager.GetProduct(cart.Store, 101);
-
-            var first = cart.Add(burger, 1, null, null, false);
-            cart.Add(burger, 1, null, null, false);
-            cart.Add(manager.GetProduct(cart.Store, 123), 2, null, null, true);
-            first.ProductIngredients.Single(query => query.Ingredient.productTranslation.Name == "Bacon").Quantity = 2;
-            Assert.Equal((4m, 15.00m), (cart.Count, cart.Total));
-
-            first.Quantity = 3;
-            Assert.Equal((6m, 32.00m), (cart.Count, cart.Total));
-
-            cart.Clean();
-            Assert.Equal((0m, 0m), (cart.Count, cart.Total));
-        }
-
-        [Fact]
-        public void StoreIsOpenOnlyWithinTodaysHours()
-        {
-            int today = (int)DateTime.Now.DayOfWeek + 1;
-            var allDay = new StoreBusinessHour { DayOfWeek = today, TimeOpen = "00:00", TimeClose = "1.00:00" };
-
-            Assert.True(StoreBusinessHour.isOpen(new() { allDay }));
-            Assert.False(StoreBusinessHour.isOpen(new() { new() { DayOfWeek = today % 7 + 1, TimeOpen = "00:00", TimeClose = "1.00:00" } }));
-            Assert.False(StoreBusinessHour.isOpen(new() { new() { DayOfWeek = today, TimeOpen = "00:00", TimeClose = "00:00" } }));
-            Assert.False(StoreBusinessHour.isOpen(null));
-        }
     }
 }

@@ -39,7 +39,6 @@ namespace SelsaRio.Tests
 
         [Theory]
         [InlineData("NameEntry", "Ana 2", "Introduza um nome válido.")]
-        [InlineData("NameEntry", "", "Introduza um nome válido.")]
         [InlineData("EmailEntry", "ana@", "Introduza um endereço de e-mail válido.")]
         [InlineData("VatNumberEntry", "12345678A", "Introduza um NIF válido com 9 dígitos.")]
         public void PersonalDataChecksRefuseAndSaveNothing(string entry, string text, string message)

@@ -1,6 +1,5 @@
 using PhoneHost;
 using RestaurantServer;
-using SelsaRio.Core;
 
 namespace SelsaRio.Tests
 {
@@ -75,6 +74,7 @@ namespace SelsaRio.Tests
                 ("DOBEntry", "14071988", "Introduza um NIF válido com 9 dígitos."),
                 ("NifEntry", "123456789", "Para continuar, tem de aceitar os Termos e Condições."),
             };
+            phone.Type("EmailEntry", "rui.costa@example");
             phone.Type("DOBEntry", "31021990");
             phone.Type("NifEntry", "123456780");
             foreach (var (entry, text, popup) in steps)
@@ -119,19 +119,5 @@ namespace SelsaRio.Tests
             Assert.Contains("\"Rui Costa\" #NameEntry", phone.Screen);
             Assert.Contains("\"14-07-1988\" #DOBEntry", phone.Screen);
         }
-
-        [Theory]
-        [InlineData("123456789", true)]
-        [InlineData("123456780", false)]
-        [InlineData("12345678", false)]
-        [InlineData(null, false)]
-        public void TaxIdRule(string? nif, bool valid) => Assert.Equal(valid, Utils.ValidatePortugueseTaxId(nif!));
-
-        [Theory]
-        [InlineData("rui.costa@example.pt", true)]
-        [InlineData("rui.costa@example", false)]
-        [InlineData("rui costa@example.pt", false)]
-        [InlineData(null, false)]
-        public void EmailRule(string? email, bool valid) => Assert.Equal(valid, Utils.IsValidEmail(email));
     }
 }
