@@ -184,11 +184,11 @@ public sealed class Phone : IDisposable
     }
 
     /// <summary>Opens a route, as a link into the app would.</summary>
-    public void Go(string route, IDictionary<string, object>? query = null)
+    public void Go(string route)
     {
         if (!((HashSet<string>)RouteKeys.Invoke(null, null)!).Contains(route.Split('?')[0]))
             throw new ArgumentException($"the app has no route {route}");
-        Act(async () => await (Shell.Current ?? throw new InvalidOperationException("the app has no shell")).GoToAsync(route, query ?? new Dictionary<string, object>()));
+        Act(async () => await (Shell.Current ?? throw new InvalidOperationException("the app has no shell")).GoToAsync(route));
     }
 
     /// <summary>The back button: it closes a popup that allows it, else goes back in the app.</summary>
