@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using Microsoft.Extensions.DependencyInjection;
 using OpenTelemetry.Logs;
 
 namespace Logging
@@ -195,6 +196,14 @@ namespace Logging
 
         private ILogger? Logger { get; set; }
 
+        /// <summary>
+        /// The services of the logger: its factory and the OpenTelemetry logger provider that
+        /// buffers and exports the log records. Kept so they can be flushed and shut down.
+        /// </summary>
+        private ServiceProvider? LoggerServices { get; set; }
+
+        private LoggerProvider? LoggerProvider { get; set; }
+
         private bool SpanLoggingEnabled { get; set; }
 
         private string? DeploymentName { get; set; }
@@ -269,7 +278,7 @@ namespace Logging
                 if (!string.IsNullOrWhiteSpace(this.EnvironmentName))
                     resourceBuilder = resourceBuilder.AddAttributes(new Dictionary<string, object>() { { "deployment.environment.name", this.EnvironmentName } });
 
-                var loggerFactory = LoggerFactory.Create(builder =>
+                this.LoggerServices = new ServiceCollection().AddLogging(builder =>
                 {
                     builder.ClearProviders();
                     // Debug is the lowest level the logger lets through, so Verbose messages,
@@ -280,9 +289,10 @@ namespace Logging
                         options.SetResourceBuilder(resourceBuilder)
                             .AddOtlpExporter();
                     });
-                });
+                }).BuildServiceProvider();
+                this.LoggerProvider = this.LoggerServices.GetRequiredService<LoggerProvider>();
 
-                this.Logger = loggerFactory.CreateLogger(this.ServiceName);
+                this.Logger = this.LoggerServices.GetRequiredService<ILoggerFactory>().CreateLogger(this.ServiceName);
                 // AddSource must match the tracer name below, otherwise the provider drops every
                 // span the tracer starts.
                 this.TracerProvider = Sdk.CreateTracerProviderBuilder()
@@ -376,10 +386,26 @@ namespace Logging
             }
         }
 
+        /// <summary>
+        /// Exports the buffered spans and log records; after a failed setup there is nothing to
+        /// flush.
+        /// </summary>
         public override void ForceFlush()
         {
             // An argument of -1 waits with no timeout until the export finishes.
-            this.TracerProvider!.ForceFlush(-1);
+            this.TracerProvider?.ForceFlush(-1);
+            this.LoggerProvider?.ForceFlush(-1);
+        }
+
+        /// <summary>
+        /// Closing the listener (Trace.Close, or Dispose) exports what is buffered and shuts the
+        /// exporters down.
+        /// </summary>
+        public override void Close()
+        {
+            this.TracerProvider?.Dispose();
+            this.LoggerServices?.Dispose();
+            base.Close();
         }
 
         /// <summary>

@@ -23,6 +23,12 @@ public class CardTests
         phone.Tap("Refresh_Button");
         Assert.Contains("button \"8,62\"", phone.Screen);
         Assert.Contains("  3,50\n", phone.Screen);
+
+        // The password changed elsewhere ends this session: the server gives no balance or savings.
+        Client.Password = "Outra2026";
+        phone.Tap("Refresh_Button");
+        Assert.Contains("button \"0,00\"", phone.Screen);
+        Assert.DoesNotContain("  3,50\n", phone.Screen);
     }
 
     [Fact]

@@ -88,6 +88,24 @@ namespace SelsaRio.Tests
         }
 
         [Fact]
+        public void BalanceSpentMeanwhileStopsTheCheckoutWithItsError()
+        {
+            using var phone = AtSummary("SELSA BURGER", "SELSA FRANGO");
+            phone.Tap("FinalizeOrder_Button");
+            Assert.Contains("10,12 €", phone.Screen);
+            // Spends 5,00 of the balance in a store while the question is open.
+            Server.Current.RecordPurchase(Client, "Selsa Rio Gaia", 0m, 5m);
+            phone.Tap("Sim");
+
+            Assert.Contains("Não foi possível concluir o seu pedido", phone.Screen);
+            phone.Tap("OK");
+            Assert.Null(phone.Popup);
+            Assert.Equal("12,50 €", Assert.IsType<OrderSummaryPage>(phone.CurrentPage).TotalPriceValue);
+            phone.Tap("FinalizeOrder_Button");
+            Assert.Contains("5,12 €", phone.Screen);
+        }
+
+        [Fact]
         public void StoreWithoutMbWayOrCardShowsTheNoMethodsText()
         {
             using var phone = AtSummary("SELSA BURGER", "SELSA FRANGO");

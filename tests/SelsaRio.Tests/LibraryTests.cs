@@ -84,7 +84,8 @@ namespace SelsaRio.Tests
             {
                 ["OTEL_EXPORTER_OTLP_ENDPOINT"] = $"http://127.0.0.1:{port}",
                 ["OTEL_EXPORTER_OTLP_PROTOCOL"] = "http/protobuf",
-                ["OTEL_BLRP_SCHEDULE_DELAY"] = "100",
+                // Log records wait a minute in their batch: only a flush or the close sends them sooner.
+                ["OTEL_BLRP_SCHEDULE_DELAY"] = "60000",
             };
             var saved = settings.Keys.ToDictionary(query => query, Environment.GetEnvironmentVariable);
             foreach (var setting in settings)
@@ -116,6 +117,10 @@ namespace SelsaRio.Tests
                 foreach (var text in new[] { "Order checkout", "Card payment", "Payment sent to the gateway", "Card declined" })
                     Assert.True(SpinWait.SpinUntil(() => Received(text), 10000), text);
                 Assert.True(SpinWait.SpinUntil(() => Received("Written outside any span"), 10000));
+
+                Log.WriteLine(TraceLevel.Error, "Written before the close");
+                listener.Close();
+                Assert.True(SpinWait.SpinUntil(() => Received("Written before the close"), 10000));
             }
             finally
             {

@@ -48,6 +48,13 @@ namespace SelsaRio.Tests
             foreach (var store in Server.Current.GetStores())
                 Assert.Contains(lines, query => query.Contains(store.entity.Name) && query.Contains(store.isOpen ? "| ABERTO" : "| FECHADO"));
             Assert.Contains(lines, query => query.Contains("Selsa Rio Colombo") && query.Contains("1500-392 Lisboa | 0m") && query.EndsWith("| 10:00 - 23:00\""));
+
+            // A store without a zip code is listed with its street as it is.
+            var stores = Server.Current.GetStores();
+            stores[0].address.ZipCode = "";
+            stores[1].address.ZipCode = null;
+            var listed = Classes.StoreLocationDataTemplate.GetStoreLocations(stores).Result;
+            Assert.Equal(new[] { "Av. Lusíada, Centro Colombo, loja 0.123", "Av. Fontes Pereira de Melo 42" }, listed.Take(2).Select(query => query.Address));
         }
 
         [Fact]

@@ -96,8 +96,8 @@ public class DataTemplateCollection<TSource> : ObservableCollection<TSource> whe
 			//Page number is out of range
 			if (page < 0)
 				page = 0;
-			if (page > MaxPages)
-				page = MaxPages;
+			if (page > MaxPages - 1)
+				page = MaxPages - 1;
 			// CurrentPage starts at -1 so that the first SetPage(0) is not skipped here.
 			if (page == CurrentPage)
 				return;

@@ -39,6 +39,8 @@ namespace SelsaRio.Classes
 		public static async Task<List<MenuDataTemplate>> GetStoreMenus(long StoreId)
 		{
 			WinRestBookingManager appManager = ApplicationManager.Instance;
+			// Each call starts empty, so a failed fetch never returns an earlier call's menus.
+			MenuItems = new List<MenuDataTemplate>();
 
 			try
 			{
@@ -52,8 +54,7 @@ namespace SelsaRio.Classes
 					.ToList();
 
 				// With no families the index throws and is caught, so an empty list is returned
-				// with nothing selected. If the fetch itself throws, MenuItems from an earlier
-				// call is returned.
+				// with nothing selected. If the fetch itself throws, the empty list is returned.
 				MenuItems[0].IsSelected = true;
 			}
 			catch (System.Exception)

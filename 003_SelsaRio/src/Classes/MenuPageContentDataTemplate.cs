@@ -505,7 +505,7 @@ namespace SelsaRio.Classes
 
                 contents.Add(productUpgradeTemplateData);
                 // The next step starts from the upgrade target. If the upgrade cannot be found,
-                // this becomes null.
+                // this becomes null and the chain stops.
                 baseProduct = ApplicationManager.Instance.GetProduct(baseProduct.Store, currentProductUpgrade.ProductUpgradeID);
             }
             else
@@ -513,7 +513,8 @@ namespace SelsaRio.Classes
                 return;
             }
 
-            GetAllUpgrades(contents, baseProduct, productItemWidth, baseProductParentPrice);
+            if (baseProduct != null)
+                GetAllUpgrades(contents, baseProduct, productItemWidth, baseProductParentPrice);
         }
 
         /// <summary>
@@ -604,8 +605,9 @@ namespace SelsaRio.Classes
 
                     // Only the first ExtrasCountFromIngredients add-type ingredients are shown.
                     // For example, with 5 add ingredients only 3 appear, and remove-type ones are
-                    // never listed here.
-                    result.AddRange(ingredientsList.Where(query => query.IngredientType == TypeEnum.Add).Take(ExtrasCountFromIngredients).Select(query => new MenuPageContentDataTemplate(query, parentWidth)));
+                    // never listed here. Each entry starts at its ingredient's quantity, the one
+                    // restored from the cart when a line is edited.
+                    result.AddRange(ingredientsList.Where(query => query.IngredientType == TypeEnum.Add).Take(ExtrasCountFromIngredients).Select(query => new MenuPageContentDataTemplate(query, parentWidth) { _quantity = query.Quantity }));
                 }
 
                 if (cartItemChilds?.Any() == true || (selectedProducts != null && selectedProducts.Any()))

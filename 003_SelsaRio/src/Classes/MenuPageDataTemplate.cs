@@ -135,7 +135,7 @@ namespace SelsaRio.Classes
                 if (PageContentsCollection == null)
                     return false;
 
-                if (ModifyIngredientsVisibility || ModifyIngredientsVisibility)
+                if (ModifyIngredientsVisibility || ModifyUpgradeVisibility)
                     return false;
 
                 return true;
@@ -310,7 +310,7 @@ namespace SelsaRio.Classes
                 return true;
 
             var q = PageContentsCollection.FirstOrDefault(x => x.IsSelected);
-            var toAdd = q.Product.GetIngredients()?.ToList();
+            var toAdd = q?.Product?.GetIngredients()?.ToList();
 
             if (toAdd?.Any() != true)
                 return true;

@@ -9,9 +9,9 @@ namespace SelsaRio.Classes
         #region Public Methods
 
         /// <summary>
-        /// Builds one list with the family's subfamilies first, then its own products followed by
-        /// every subfamily's products. A null family returns null, and any failure inside returns
-        /// an empty list.
+        /// Builds one list of the family's own products followed by every subfamily's products (the
+        /// subfamily entries built on the way are dropped). A null family returns null, and any
+        /// failure inside returns an empty list.
         /// </summary>
         public static async Task<List<MenuProductDataTemplate>> GetProductsForFamily(SectionProductFamilyObject productFamily)
         {
@@ -34,7 +34,7 @@ namespace SelsaRio.Classes
                         products.AddRange(subfamily.Products);
                     }
                     // The subfamily items are built with the family constructor, which leaves
-                    // ItemType at NotDefined and Product null.
+                    // Product null.
                     items = subFamilies.Select(query => new MenuProductDataTemplate(query))
                                        .Concat(products.Select(query => new MenuProductDataTemplate(query)))
                                        ?.ToList();
@@ -222,11 +222,7 @@ namespace SelsaRio.Classes
             CustomName = customName;
         }
 
-        /// <summary>
-        /// Does not chain to the item-type constructor, so ItemType stays NotDefined.
-        /// ProductVisibility, Id and Name then treat the item as neither a product nor a family.
-        /// </summary>
-        public MenuProductDataTemplate(SectionProductFamilyObject productFamily)
+        public MenuProductDataTemplate(SectionProductFamilyObject productFamily) : this(NavigatableItemTypes.ProductFamily)
         {
             ProductFamily = productFamily;
         }

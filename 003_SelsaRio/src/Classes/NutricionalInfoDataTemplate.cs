@@ -48,11 +48,11 @@ namespace SelsaRio.Classes
             }
             if (itemValueType == SectionProductNutritionalValue.ItemValueTypesEnum.Gordura)
             {
-                valueString = Convert.ToInt32(value).ToString() + " g";
+                valueString = Convert.ToInt32(Math.Round(value, MidpointRounding.AwayFromZero)).ToString() + " g";
             }
             if (itemValueType == SectionProductNutritionalValue.ItemValueTypesEnum.ACGordos)
             {
-                valueString = Convert.ToInt32(value).ToString() + " mg";
+                valueString = Convert.ToInt32(Math.Round(value, MidpointRounding.AwayFromZero)).ToString() + " mg";
             }
 
             return valueString;

@@ -70,8 +70,8 @@ namespace SelsaRio.Classes
                 }
                 item.City = store.address.City;
                 // Removes the zip code text from the street line, since it is shown on its own in
-                // CPCodeText.
-                item.Address = store.address.Street.Replace(store.address.ZipCode, "");
+                // CPCodeText; a store without a zip code keeps its street as it is.
+                item.Address = string.IsNullOrEmpty(store.address.ZipCode) ? store.address.Street : store.address.Street.Replace(store.address.ZipCode, "");
                 item.CPCodeText = store.address.ZipCode + " " + store.address.ZipCodeCity;
 
                 StoreLocations.Add(item);

@@ -54,6 +54,8 @@ public partial class LoginPasswordPage : ContentPage
 
     private void EnableLoadingOverlay()
     {
+        // The entry is locked too, so its enter key cannot start a second login meanwhile.
+        PasswordEntry.IsEnabled = false;
         ButtonLogin.IsEnabled = false;
         Loading_Border.IsVisible = true;
         Loading.IsRunning = true;
@@ -66,6 +68,7 @@ public partial class LoginPasswordPage : ContentPage
         Loading.IsRunning = false;
         Back_Arrow_Button.IsEnabled = true;
         ButtonLogin.IsEnabled = true;
+        PasswordEntry.IsEnabled = true;
     }
 
     private async void BackArrow_Clicked(object sender, EventArgs e)

@@ -99,9 +99,10 @@ public partial class LoginPhoneNumberPage : ContentPage
         // Clears an overlay left on when this page was navigated away from.
         TurnOffLoadingOverlay();
 
-        // OnAppearing runs on every return to the page, so a new MaskedBehavior is added each
-        // time.
-        PhoneNumberEntry.Behaviors.Add(new MaskedBehavior { Mask = "XXX XXX XXX" });
+        // OnAppearing runs on every return to the page, so the MaskedBehavior is added only when
+        // the entry has none yet.
+        if (!PhoneNumberEntry.Behaviors.OfType<MaskedBehavior>().Any())
+            PhoneNumberEntry.Behaviors.Add(new MaskedBehavior { Mask = "XXX XXX XXX" });
     }
 
 

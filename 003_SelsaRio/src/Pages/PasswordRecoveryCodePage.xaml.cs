@@ -17,6 +17,11 @@ public partial class PasswordRecoveryCodePage : ContentPage
     /// </summary>
     public string UserPhoneNumber { get; set; }
 
+    /// <summary>
+    /// Set once the page has asked for the code; coming back to the page asks for no other.
+    /// </summary>
+    bool CodeRequested { get; set; }
+
     private async void SendResetPasswordCodeAsync()
     {
         bool isSuccess = false;
@@ -145,8 +150,13 @@ public partial class PasswordRecoveryCodePage : ContentPage
     {
         base.OnAppearing();
         // SendResetPasswordCodeAsync is async void and returns at its first await, so the overlay
-        // below is cleared before the server has answered.
-        SendResetPasswordCodeAsync();
+        // below is cleared before the server has answered. The code is asked for on the first
+        // appearance only; a new one is asked for with the resend button.
+        if (!CodeRequested)
+        {
+            CodeRequested = true;
+            SendResetPasswordCodeAsync();
+        }
         TurnOffLoadingOverlay();
     }
 

@@ -79,11 +79,17 @@ public partial class CardMainPage : ContentPage
         // read only after the await, once the assignment has finished.
         await Task.Run(() =>
         {
-            CardStatistic = ApplicationManager.Instance.LoyaltyManager.GetCardStatisticDiscounts(false);
+            try
+            {
+                CardStatistic = ApplicationManager.Instance.LoyaltyManager.GetCardStatisticDiscounts(false);
+            }
+            catch (Exception)
+            {
+            }
         });
-        // If the statistics call returns null, this line throws and the loading overlay stays on
-        // with all controls disabled.
-        CardSavings = UnifiedUtils.GetCurrencyString(CardStatistic.Discount, "pt-PT", false);
+        // Without statistics (a null answer or a failed call) the savings stay blank and the
+        // overlay is still turned off.
+        CardSavings = UnifiedUtils.GetCurrencyString(CardStatistic?.Discount, "pt-PT", false);
 
         Dispatcher.Dispatch(() =>
         {
@@ -137,8 +143,15 @@ public partial class CardMainPage : ContentPage
 
         await Task.Run(() =>
          {
-             // An entry left empty has no text: no code, so the error popup.
-             result = ApplicationManager.Instance.LoyaltyManager.CreateForExternalVoucher(VoucherCode_Entry.Text?.Trim(), false);
+             // An entry left empty has no text: no code, so the error popup; a failed call leaves
+             // IsNotValid, so the error popup too.
+             try
+             {
+                 result = ApplicationManager.Instance.LoyaltyManager.CreateForExternalVoucher(VoucherCode_Entry.Text?.Trim(), false);
+             }
+             catch (Exception)
+             {
+             }
             
          });
 

@@ -529,6 +529,7 @@ public partial class CardTransactionsPage : ContentPage
                 if (string.IsNullOrWhiteSpace(_conektaCustomerId))
                 {
                     Console.WriteLine("Falha: conekta_customer_id não encontrado. Não é possível carregar transações.");
+                    NoTransactionsLoaded(AppResources.CardTransactionsPage_NoTransactions_Error);
                     return;
                 }
             }

@@ -3,6 +3,7 @@
 using SelsaRio.Classes;
 using SelsaRio.Core;
 using SelsaRio.Pages.PopUps;
+using SelsaRio.Resources.Localization;
 using CommunityToolkit.Maui.Views;
 using static SelsaRio.MauiProgram;
 using Microsoft.Maui.Graphics;
@@ -35,9 +36,8 @@ public partial class HomeRatingPage : ContentPage
         // and redraws after a rating is saved.
         ReviewModels = new List<ReviewModel>();
 
-        // Only the loop stops a null transactions list; iterating null here throws, and the
-        // surrounding async void handlers would surface it unobserved.
-        foreach (var transaction in transactions)
+        // A null transactions list (no loyalty manager or no answer) lists nothing.
+        foreach (var transaction in transactions ?? new List<RestaurantApp.LoyaltyTransaction>())
         {
             // A transaction is listed only when it is at most five days old and has no rating yet;
             // a null or missing rating makes the comparison false, so it is skipped.
@@ -107,6 +107,8 @@ public partial class HomeRatingPage : ContentPage
         }
         catch (Exception error)
         {
+            // The rating was not saved: the customer is told, and the reload lists the visit again.
+            this.ShowPopup(new AlertPopUp(AppResources.General_ErrorTitle, AppResources.Communication_Error_message, AppResources.General_Ok));
         }
     }
 

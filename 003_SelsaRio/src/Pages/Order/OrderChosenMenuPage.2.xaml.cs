@@ -130,17 +130,21 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
                         choosenAdditional = ((RestaurantApp.Manager)ApplicationManager.Instance).CurrentCart.Add(selectedProduct.Product, 1, out _, out _, out _, out _, out _);
 
                         // Primeiro ingrediente selecionado onde a lista de itens adicionais tem o primeiro item igual ao ingrediente (nesse caso, serão os ingredientes adicionais do item correspondente) > adiciona os itens na lista
-                        if (additionalValues is not null && additionalValues.Any() == true)
+                        // A unit the cart refused takes no extra.
+                        if (choosenAdditional is not null && additionalValues is not null && additionalValues.Any() == true)
                         {
                             // When the head of the extras list is the product just added, it is
                             // dropped so it isn't added twice. After that, exactly one extra is
-                            // used for each unit added.
+                            // used for each unit added, while the list has one left.
                             if (choosenAdditional.ProductId == additionalValues.FirstOrDefault()?.product.ProductID)
                             {
                                 additionalValues = additionalValues.Skip(1).ToList();
                             }
-                            var addDetailProduct = ((RestaurantApp.Manager)ApplicationManager.Instance).CurrentCart.Add(additionalValues.FirstOrDefault(), 1, out _, out _, out _, out _, out _);
-                            additionalValues = additionalValues.Skip(1).ToList();
+                            if (additionalValues.Any())
+                            {
+                                var addDetailProduct = ((RestaurantApp.Manager)ApplicationManager.Instance).CurrentCart.Add(additionalValues.FirstOrDefault(), 1, out _, out _, out _, out _, out _);
+                                additionalValues = additionalValues.Skip(1).ToList();
+                            }
                         }
                     }
                 }
@@ -179,6 +183,9 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
 
                     // A linked cart item id below zero means no parent, so -1 is passed.
                     choosenLine = ((RestaurantApp.Manager)ApplicationManager.Instance).CurrentCart.Add(mainProduct, 1, out _, out _, out _, out _, out _, parentId: LinkedCartItemId >= 0 ? LinkedCartItemId : -1);
+                    // As with the combo product above, a line the cart refused stops the method.
+                    if (choosenLine is null)
+                        return;
                     if (MenuPage.SelectedSubItems?.Any() == true)
                     {
                         #region Itens adicionais vindo do Mobile

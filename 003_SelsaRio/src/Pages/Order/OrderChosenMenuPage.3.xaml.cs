@@ -61,13 +61,23 @@ public partial class OrderChosenMenuPage : ContentPage
                         {
                             SectionProductObject sectionProductObject = MenuPagesCollection[SelectedLevelIndex].PageContentsCollection[0].Product;
 
-                            ApplicationManager.Instance.CurrentCart.Add(sectionProductObject,
+                            var addedLine = ApplicationManager.Instance.CurrentCart.Add(sectionProductObject,
                                                             1,
                                                             out List<SectionProductObject> hintSources,
                                                             out string errorMessage,
                                                             out List<SectionProductObject> removedProducts,
                                                             out _,
                                                             out _);
+
+                            // A single option the cart refused is not stepped over: its error is
+                            // shown and the earlier level stays current.
+                            if (addedLine is null)
+                            {
+                                SelectedLevelIndex = SelectedLevelIndex - 1;
+                                MenuLevelsCollection[SelectedLevelIndex].IsSelected = true;
+                                this.ShowPopup(new AlertPopUp(AppResources.General_ErrorTitle, errorMessage, AppResources.General_Ok));
+                                return;
+                            }
 
                             UpdateTotalPriceAndCount();
                             GoNextStep(previousMenuProduct);
@@ -494,10 +504,19 @@ public partial class OrderChosenMenuPage : ContentPage
         btn.IsEnabled = false;
 
         MenuIngredientDataTemplate menuProduct = btn.BindingContext as MenuIngredientDataTemplate;
-        if (menuProduct == null) { return; }
+        if (menuProduct == null)
+        {
+            // A page-content entry lowers its own quantity (never below 0), which it mirrors onto
+            // its ingredient, the one Increase recorded on the selected level.
+            if (btn.BindingContext is MenuPageContentDataTemplate pageDataTemplate)
+            {
+                pageDataTemplate.Quantity--;
+                btn.IsEnabled = true;
+            }
+            return;
+        }
 
-        // The quantity never goes below 0. When the binding context is not an ingredient template,
-        // the method returns before the button is re-enabled.
+        // The quantity never goes below 0.
         if (menuProduct.Quantity > 0) { menuProduct.Quantity--; }
         btn.IsEnabled = true;
     }

@@ -43,9 +43,9 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
         {
             for (int levelIndex = 0; levelIndex < MenuPagesCollection.Count; levelIndex++)
             {
-                // The fallback picks the first level holding any Product entry, but the list built
-                // for it still keeps only visible ones, so it may remain empty.
-                if (MenuPagesCollection[levelIndex]?.PageContentsCollection?.Any(q => q.ContentType == MenuPageContentDataTemplate.ContentTypes.Product) == true)
+                // The fallback picks the first level holding a visible product entry, the ones the
+                // list built for it keeps.
+                if (MenuPagesCollection[levelIndex]?.PageContentsCollection?.Any(q => q.ProductVisibility) == true)
                 {
 
                     SelectedLevelIndex = levelIndex;

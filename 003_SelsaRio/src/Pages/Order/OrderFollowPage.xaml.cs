@@ -482,7 +482,7 @@ namespace SelsaRio.Pages.Order
 
         /// <summary>
         /// Shows the final order message only when there is text. A popup failure is reported with
-        /// code UImpVe104 and then rethrown.
+        /// code UImpVe104, and the page stays open.
         /// </summary>
         private async void ContentPage_Loaded(object sender, EventArgs e)
         {
@@ -498,7 +498,6 @@ namespace SelsaRio.Pages.Order
                 catch (Exception exc)
                 {
                     await ExceptionHandling(new List<MenssageException> { new MenssageException { Exception = exc, Throw = false, Title = AppResources.MyCards_GeneralMsg + " - UImpVe104" } });
-                    throw;
                 }
             }
         }
@@ -520,10 +519,9 @@ namespace SelsaRio.Pages.Order
             }
             catch (Exception exc)
             {
-                // Throw is set here, unlike the Loaded handler, but the exception is rethrown in
-                // both cases.
+                // Throw is set here, unlike the Loaded handler, so the failure is shown to the
+                // customer, who stays on this page.
                 await ExceptionHandling(new List<MenssageException> { new MenssageException { Exception = exc, Throw = true, Title = AppResources.OrderFollowPage_OrderHistory } });
-                throw;
             }
             finally
             {

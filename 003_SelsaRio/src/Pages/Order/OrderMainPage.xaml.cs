@@ -249,10 +249,10 @@ public partial class OrderMainPage : ContentPage, INotifyPropertyChanged
     /// </summary>
     private async Task AnimateProductAdded()
     {
-        await Task.WhenAll(CartIconLayout.FadeTo(20, 100), CartIconLayout.ScaleTo(1.2, 100));
-        await Task.WhenAll(CartIconLayout.FadeTo(100, 100), CartIconLayout.ScaleTo(1, 100));
-        await Task.WhenAll(CartIconLayout.FadeTo(20, 100), CartIconLayout.ScaleTo(1.2, 100));
-        await Task.WhenAll(CartIconLayout.FadeTo(100, 100), CartIconLayout.ScaleTo(1, 100));
+        await Task.WhenAll(CartIconLayout.FadeTo(0.2, 100), CartIconLayout.ScaleTo(1.2, 100));
+        await Task.WhenAll(CartIconLayout.FadeTo(1, 100), CartIconLayout.ScaleTo(1, 100));
+        await Task.WhenAll(CartIconLayout.FadeTo(0.2, 100), CartIconLayout.ScaleTo(1.2, 100));
+        await Task.WhenAll(CartIconLayout.FadeTo(1, 100), CartIconLayout.ScaleTo(1, 100));
     }
     #endregion
 

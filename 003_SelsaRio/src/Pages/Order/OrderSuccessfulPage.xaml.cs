@@ -203,7 +203,8 @@ public partial class OrderSuccessfulPage : ContentPage
                 break;
         }
 
-        if (ChosenPaymentMethod != null)
+        // A free order shows no payment method, whichever was chosen.
+        if (ChosenPaymentMethod != null && ApplicationManager.Instance.CurrentCart.TotalWithDiscount != 0)
         {
             // This name is kept only for method types not handled below; card and MB WAY overwrite
             // it with localized text.

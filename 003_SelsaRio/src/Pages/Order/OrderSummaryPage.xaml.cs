@@ -303,6 +303,11 @@ namespace SelsaRio.Pages.Order
 					AvailableBalance = UnifiedUtils.GetCurrencyString(card.MoneyBalance);
 
 					await UseCardBalance();
+
+					// A balance that could not be applied ends the flow, as a failed validation
+					// does above.
+					if (!AskUseCardBalance)
+						return;
 				}
 
 				// Pop-Up Para Validar a segurança do NIF do Utilizador
@@ -371,7 +376,7 @@ namespace SelsaRio.Pages.Order
 
 		/// <summary>
 		/// This is static, so it is shared by every instance of this page. It is reset only in
-		/// NavigatedFrom and on a failed validation.
+		/// NavigatedFrom and on a failed validation or balance.
 		/// </summary>
 		private static bool AskUseCardBalance { get; set; } = false;
 
@@ -558,6 +563,12 @@ namespace SelsaRio.Pages.Order
 								AppResources.General_Ok
 						));
 				Dispatcher.Dispatch(TurnOffLoadingOverlay);
+
+				// The balance is not applied: its breakdown goes, and the cleared flag stops the
+				// caller and makes the next Finalize tap validate again.
+				TotalPriceInformationVisibility = false;
+				ApplicationManager.Instance.CurrentCart.ResetLoyalty();
+				AskUseCardBalance = false;
 				return;
 			}
 

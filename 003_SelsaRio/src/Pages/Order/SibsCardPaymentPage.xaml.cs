@@ -45,14 +45,22 @@ public partial class SibsCardPaymentPage : ContentPage
 
         SibsPayment_WebView.Source = SibsPayment_Url;
 
+        // Without a payment address the customer is told and taken back, as after a failed payment.
         if (string.IsNullOrWhiteSpace(SibsPayment_Url))
+        {
+            Loading.IsRunning = false;
+            this.ShowPopup(new AlertPopUp(AppResources.General_ErrorTitle, AppResources.Payment_Error_Message, AppResources.General_Ok));
+            Utils.NavigateToPage("..", null, false, isFullPage: false);
             return;
+        }
 
         SibsPayment_WebView.IsVisible = true;
 
         Loading.IsRunning = false;
 
-        // The handler is attached only after a URL exists, so an empty URL never triggers payment.
+        // The handler is attached only after a URL exists, so an empty URL never triggers payment;
+        // removing it first keeps one subscription when the page loads again.
+        SibsPayment_WebView.Navigated -= WebViewSIBSNavigatedEvent;
         SibsPayment_WebView.Navigated += new EventHandler<WebNavigatedEventArgs>(WebViewSIBSNavigatedEvent);
     }
 
@@ -89,6 +97,8 @@ public partial class SibsCardPaymentPage : ContentPage
         // payment and places the order.
         if (e.Url.ToUpperInvariant().Contains("CONFIRMSIBS"))
         {
+            // The order is placed once: later confirmations find no handler.
+            SibsPayment_WebView.Navigated -= WebViewSIBSNavigatedEvent;
             PayWithSIBS();
         }
     }

@@ -54,16 +54,21 @@ public partial class OrderTypePopUp : Popup
 
     /// <summary>
     /// Both the option's row and its icon border register this handler, so one tap can arrive
-    /// twice. Disabling the icon first, before invoking the event, marks the choice as taken.
+    /// twice. Disabling the icon first, before invoking the event, marks the choice as taken, and
+    /// a delivery that finds it taken does nothing.
     /// </summary>
     private void EatInRestaurant_Tapped(object sender, TappedEventArgs e)
     {      
+        if (!EatInRestaurant_Button.IsEnabled)
+            return;
         EatInRestaurant_Button.IsEnabled = false;
         PopupButtonClicked?.Invoke(this, new PopupEventArgs(DeliveryTypeEnum.EatIn, StoreLocationObject));
         this.Close();
     }
     private void TakeAway_Tapped(object sender, TappedEventArgs e)
     {       
+        if (!TakeAway_Button.IsEnabled)
+            return;
         TakeAway_Button.IsEnabled = false;
         PopupButtonClicked?.Invoke(this, new PopupEventArgs(DeliveryTypeEnum.TakeAway, StoreLocationObject));
         this.Close();

@@ -42,12 +42,12 @@ public partial class ProfileMainPage : ContentPage
         // When deletion fails, no message is shown and the customer stays logged in on this page.
         if (forgotten)
         {
-            this.ShowPopup(new AlertPopUp(SelsaRio.Resources.Localization.AppResources.Alert_AccountDelete_Title,
+            await this.ShowPopupAsync(new AlertPopUp(SelsaRio.Resources.Localization.AppResources.Alert_AccountDelete_Title,
                 SelsaRio.Resources.Localization.AppResources.ProfilePage_AccountDeletedSuccess, 
                 SelsaRio.Resources.Localization.AppResources.General_Ok));
 
-            // Logging out and leaving for the login page follow the success alert, so the session
-            // no longer points at the deleted account.
+            // Logging out and leaving for the login page follow the success alert once it is
+            // closed, so the session no longer points at the deleted account.
             ApplicationManager.Instance.UserLogout();
             Utils.NavigateToPage("LoginSignUpPage");
         }

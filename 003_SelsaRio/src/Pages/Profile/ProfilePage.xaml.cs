@@ -194,16 +194,11 @@ namespace SelsaRio.Pages.Profile
             var popup = new ChoicePopUp(AppResources.Alert_AccountDelete_Title, AppResources.Alert_AccountDelete_Message);
             var result = await this.ShowPopupAsync(popup);
 
-            //  Check return of popup
-            if (result is bool)
+            //  Check return of popup: only a "yes" deletes; a dismissed popup (no bool) keeps the account
+            if (result is not true)
             {
-                bool popUpResult = (bool)result;
-
-                if (!popUpResult)
-                {
-                    this.Dispatcher.Dispatch(TurnOffLoadingOverlay);
-                    return;
-                }
+                this.Dispatcher.Dispatch(TurnOffLoadingOverlay);
+                return;
             }
 
             //  Show loading screen

@@ -51,6 +51,7 @@ public partial class SignUpPasswordPage : ContentPage
         Loading_Border.IsVisible = true;
         Loading.IsRunning = true;
         PasswordEntry.IsEnabled = false;
+        ConfirmPasswordEntry.IsEnabled = false;
         SeePassword_Button.IsEnabled = false;
         SeeConfirmPassword_Button.IsEnabled = false;
     }
@@ -58,6 +59,7 @@ public partial class SignUpPasswordPage : ContentPage
     private void TurnOffLoadingOverlay()
     {
         PasswordEntry.IsEnabled = true;
+        ConfirmPasswordEntry.IsEnabled = true;
         ButtonNext.IsEnabled = true;
         Loading_Border.IsVisible = false;
         Loading.IsRunning = false;

@@ -38,7 +38,7 @@ public partial class SignUpPhoneNumberPage : ContentPage
 
         // A non-blank card means this phone number already has a loyalty card, so sign-up goes to
         // the error page instead.
-        var card = ApplicationManager.Instance.LoyaltyManager.GetCardForPhone(UserPhoneNumber);
+        var card = await Task.Run(() => ApplicationManager.Instance.LoyaltyManager.GetCardForPhone(UserPhoneNumber));
         
         if (!string.IsNullOrWhiteSpace(card))
         {
@@ -110,11 +110,12 @@ public partial class SignUpPhoneNumberPage : ContentPage
 		base.OnAppearing();
 		TurnOffLoadingOverlay();
 
-        // Adds another mask behavior on every appearance; the mask groups the digits as 3-3-3,
-        // which is 11 characters and matches MaxLength.
-        PhoneNumberEntry.Behaviors.Add(new MaskedBehavior()
-        {
-            Mask = "XXX XXX XXX"
-        });
+        // The mask behavior is added on the first appearance only; the mask groups the digits as
+        // 3-3-3, which is 11 characters and matches MaxLength.
+        if (!PhoneNumberEntry.Behaviors.OfType<MaskedBehavior>().Any())
+            PhoneNumberEntry.Behaviors.Add(new MaskedBehavior()
+            {
+                Mask = "XXX XXX XXX"
+            });
     }
 }
