@@ -110,6 +110,8 @@ public partial class CardMainPage : ContentPage
     }
     private void DisableControls()
     {
+        // The voucher entry too, so its enter key cannot redeem again while a call runs.
+        VoucherCode_Entry.IsEnabled = false;
         Transactions_Button.IsEnabled = false;
         Balance_Button.IsEnabled = false;
         Refresh_Button.IsEnabled = false;
@@ -122,6 +124,7 @@ public partial class CardMainPage : ContentPage
     }
     private void EnableControls()
     {
+        VoucherCode_Entry.IsEnabled = true;
         Transactions_Button.IsEnabled = true;
         Balance_Button.IsEnabled = true;
         Refresh_Button.IsEnabled = true;
