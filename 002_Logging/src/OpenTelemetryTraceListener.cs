@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using Microsoft.Extensions.DependencyInjection;
 using OpenTelemetry.Logs;
 
@@ -392,9 +393,9 @@ namespace Logging
         /// </summary>
         public override void ForceFlush()
         {
-            // An argument of -1 waits with no timeout until the export finishes.
-            this.TracerProvider?.ForceFlush(-1);
-            this.LoggerProvider?.ForceFlush(-1);
+            // Waits with no timeout until the export finishes.
+            this.TracerProvider?.ForceFlush(Timeout.Infinite);
+            this.LoggerProvider?.ForceFlush(Timeout.Infinite);
         }
 
         /// <summary>

@@ -58,7 +58,7 @@ namespace Logging.Models
                 var traceId = openTelemetrySpan.TelemetrySpan.Context.TraceId.ToHexString();
                 var spanId = openTelemetrySpan.TelemetrySpan.Context.SpanId.ToHexString();
                 // Only the sampled bit is kept, so the flags are "01" or "00".
-                var traceFlags = (((int)openTelemetrySpan.TelemetrySpan.Context.TraceFlags & 1) != 0) ? "01" : "00";
+                var traceFlags = ((openTelemetrySpan.TelemetrySpan.Context.TraceFlags & ActivityTraceFlags.Recorded) != 0) ? "01" : "00";
 
                 // W3C traceparent header format: version 00, then trace id, span id and flags, for
                 // other services to continue this trace.
