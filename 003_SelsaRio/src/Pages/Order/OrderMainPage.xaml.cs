@@ -90,7 +90,7 @@ public partial class OrderMainPage : ContentPage, INotifyPropertyChanged
     {
         InitializeComponent();
         BindingContext = this;
-        // The category tabs and product rows are built in code (OrderMainPage.4 and .5).
+        // The category tabs and product rows are built in code, by MenuCategoryTemplate and LoadProductItemTemplate.
         MenusHeader_CollectionView.ItemTemplate = new DataTemplate(new MenuCategoryTemplate().LoadDataTemplate);
         MenuProducts_CollectionView.ItemTemplate = new DataTemplate(LoadProductItemTemplate);
     }
