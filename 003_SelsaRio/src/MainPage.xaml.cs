@@ -70,13 +70,13 @@ public partial class MainPage : ContentPage {
     /// outside can observe a failure.
     /// </summary>
     private async void InitializeApplication() {
-        RestaurantApp.Manager.PlatformEnum mAUIPlatformVersion = default;
+        RestaurantApp.Manager.PlatformEnum platform = default;
         string updateApplicationMessage = "";
 
         // Reading the instance is how connection failures surface; a throw here stops startup
         // before any version or login check.
         try {
-            var dummy = ApplicationManager.Instance;
+            _ = ApplicationManager.Instance;
         }
         catch (Exception) {
             this.ShowPopup(new AlertPopUp(AppResources.ErrorSP1, AppResources.Communication_Error_message, AppResources.General_Ok));
@@ -86,12 +86,12 @@ public partial class MainPage : ContentPage {
         try {
             // Only the Android platform value is checked, and its update message is paired with
             // it.
-            mAUIPlatformVersion = RestaurantApp.Manager.PlatformEnum.ANDROID;
+            platform = RestaurantApp.Manager.PlatformEnum.ANDROID;
             updateApplicationMessage = AppResources.Error_UpdateAvailable_Android_Message;
 
             // When the version check fails, the user must confirm the popup before being sent to
             // the store, and startup stops there.
-            if (!ApplicationManager.Instance.AppValidateMinVersion(mAUIPlatformVersion))
+            if (!ApplicationManager.Instance.AppValidateMinVersion(platform))
             {
                 await this.ShowPopupAsync(new AlertPopUp("Atualização", updateApplicationMessage, "OK"));
                 MAUIUtils.MAUIUtils.RedirectToAppStore();
@@ -116,10 +116,10 @@ public partial class MainPage : ContentPage {
         // Navigates to highlights when the login call reports success, and to the login or sign-up
         // choice otherwise.
         if(isLogged) {
-            await Utils.NavigateToPage("HighlightsPage", (object)null, false, true);
+            await Utils.NavigateToPage("HighlightsPage", null, false, true);
         }
         else {
-            await Utils.NavigateToPage("LoginSignUpPage", (object)null, false, true);
+            await Utils.NavigateToPage("LoginSignUpPage", null, false, true);
         }
     }
 

@@ -57,7 +57,7 @@ public class DataTemplateCollection<TSource> : ObservableCollection<TSource> whe
 	IEnumerable<TSource> Collection { get; }
 
 	/// <summary>
-	/// Items of the current page.
+	/// All items of the collection, whatever the current page.
 	/// </summary>
 	public IReadOnlyList<TSource> ItemsSource => Collection.ToList();
 
@@ -165,7 +165,7 @@ public class DataTemplateCollection<TSource> : ObservableCollection<TSource> whe
 
 
 	/// <summary>
-	/// Creates a paginated collection without page breaks.
+	/// Creates an empty collection; the task is not read.
 	/// </summary>
 	public DataTemplateCollection(Task<List<MenuDataTemplate>> task)
 	{

@@ -26,7 +26,7 @@ namespace SelsaRio.Classes
         {
             
              if (productObject == null) return null;
-             List<MenuLevelDataTemplate> menueLevelList = null;
+             List<MenuLevelDataTemplate> menuLevelList = null;
              try
             {
             
@@ -34,7 +34,7 @@ namespace SelsaRio.Classes
             var menuQuery = productObject.GetMenu(productObject.Store.store.StoreID, false);
             if (menuQuery != null && menuQuery.Any())
             {
-                menueLevelList = menuQuery.Where((query, index) =>
+                menuLevelList = menuQuery.Where((query, index) =>
                 {
                     if (index != 0)
                     {
@@ -69,7 +69,7 @@ namespace SelsaRio.Classes
 
                     // Rebuilds the list with the same filter so each item carries HideFirst; the
                     // first list built above is replaced.
-                    menueLevelList = menuQuery.Where((query, index) =>
+                    menuLevelList = menuQuery.Where((query, index) =>
                     {
                         // The first step is always kept. A later step is kept if it has no
                         // single-product list, or its one product is a menu or has at least one
@@ -103,7 +103,7 @@ namespace SelsaRio.Classes
             {
                 // Without a menu, one item with a null MenuLevel is returned, holding the product
                 // itself.
-                menueLevelList = Enumerable.Range(0, 1).Select(_ => new MenuLevelDataTemplate(null)
+                menuLevelList = Enumerable.Range(0, 1).Select(_ => new MenuLevelDataTemplate(null)
                 {
                     _selectedProduct = productObject
                 }).ToList();
@@ -115,7 +115,7 @@ namespace SelsaRio.Classes
 
             }
 
-            return menueLevelList;
+            return menuLevelList;
         }
         
         

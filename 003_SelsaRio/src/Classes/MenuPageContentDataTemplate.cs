@@ -213,8 +213,8 @@ namespace SelsaRio.Classes
             {
                 // The 7.5 margins take 15 from 300, giving 285 when selected and 285 × 0.45 =
                 // 128.25 otherwise.
-                var parameters = new Thickness(7.5d, 7.5d, 7.5d, 7.5d);
-                var result = 300 - (parameters.Top + parameters.Bottom);
+                var margin = new Thickness(7.5d, 7.5d, 7.5d, 7.5d);
+                var result = 300 - (margin.Top + margin.Bottom);
                 return this.IsSelected ? result : result * 0.45;
             }
         }
@@ -380,8 +380,7 @@ namespace SelsaRio.Classes
                         {
                             try
                             {
-                                var temp = this.UpgradeExtraPrice.Value - this.UpgradeBasePrice.Value;
-                                return $"+{temp}";
+                                return $"+{this.UpgradeExtraPrice.Value - this.UpgradeBasePrice.Value}";
                             }
                             catch (Exception)
                             {

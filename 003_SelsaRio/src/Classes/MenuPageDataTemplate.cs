@@ -25,24 +25,24 @@ namespace SelsaRio.Classes
                 // Only true changes item states. False still raises the visibility notifications.
                 if (value)
                 {
-                    foreach (var q in PageContentsCollection)
+                    foreach (var item in PageContentsCollection)
                     {
-                        if (q.ContentType == default)
+                        if (item.ContentType == default)
                             continue;
 
-                        switch (q.ContentType)
+                        switch (item.ContentType)
                         {
                             case MenuPageContentDataTemplate.ContentTypes.Upgrade:
-                                q.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Processed;
+                                item.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Processed;
                                 break;
                             case MenuPageContentDataTemplate.ContentTypes.Ingredient:
-                                q.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Unknown;
+                                item.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Unknown;
                                 break;
                             case MenuPageContentDataTemplate.ContentTypes.Product:
-                                q.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Unknown;
+                                item.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Unknown;
                                 break;
                             default:
-                                q.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Unknown;
+                                item.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Unknown;
                                 break;
                         }
                     }
@@ -79,20 +79,20 @@ namespace SelsaRio.Classes
                 if (PageContentsCollection == null)
                     return false;
 
-                var V = true;
+                var checkUpgrades = true;
 
                 // With upgrades and products present and nothing OnHold, the upgrade-specific
                 // checks below are skipped and the answer comes from the selected product.
                 if (PageContentsCollection?.Any(x => x.ContentType == MenuPageContentDataTemplate.ContentTypes.Upgrade) == true
                  && PageContentsCollection?.Any(q => q.ContentType == MenuPageContentDataTemplate.ContentTypes.Product) == true
                  && PageContentsCollection?.Any(q => q.ContentTypeState == MenuPageContentDataTemplate.ContentTypeStates.OnHold) != true)
-                    V = false;
+                    checkUpgrades = false;
 
                 // In the upgrade flow the button hides when there are no ingredients. It shows
                 // when no processed ingredient other than ToAddInModify remains. It hides while
                 // other processed ingredients are listed.
                 if (PageContentsCollection?.Any(x => x.ContentType == MenuPageContentDataTemplate.ContentTypes.Upgrade) == true
-                 && V == true)
+                 && checkUpgrades == true)
                 {
                     if (PageContentsCollection?.Any(x => x.ContentType == MenuPageContentDataTemplate.ContentTypes.Ingredient) != true)
                         return false;
@@ -106,9 +106,9 @@ namespace SelsaRio.Classes
 
                 // Only the first selected item decides. The button shows if it has ToAddInModify
                 // ingredients, or when forced at construction.
-                var q = PageContentsCollection.FirstOrDefault(query => query.IsSelected);
+                var selectedItem = PageContentsCollection.FirstOrDefault(query => query.IsSelected);
 
-                return q?.Product?.HasIngredients([(long)SectionProductIngredient.TypeEnum.ToAddInModify]) == true || ForceModifyIngredientsVisibility;
+                return selectedItem?.Product?.HasIngredients([(long)SectionProductIngredient.TypeEnum.ToAddInModify]) == true || ForceModifyIngredientsVisibility;
             }
         }
         public bool ModifyUpgradeVisibility 
@@ -197,27 +197,27 @@ namespace SelsaRio.Classes
             if (PageContentsCollection?.Any(x => x.ContentType == MenuPageContentDataTemplate.ContentTypes.Upgrade) != true)
                 return;
 
-            foreach (var q in PageContentsCollection)
+            foreach (var item in PageContentsCollection)
             {
-                if (q.ContentType == default)
+                if (item.ContentType == default)
                     continue;
 
-                switch (q.ContentType)
+                switch (item.ContentType)
                 {
                     case MenuPageContentDataTemplate.ContentTypes.Upgrade:
-                        q.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.OnHold;
+                        item.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.OnHold;
                         break;
                     case MenuPageContentDataTemplate.ContentTypes.Ingredient:
-                        q.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Processed;
+                        item.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Processed;
                         break;
                     case MenuPageContentDataTemplate.ContentTypes.Product:
-                        q.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Processed;
+                        item.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Processed;
                         break;
                     default:
-                        q.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Processed;
+                        item.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Processed;
                         break;
                 }
-                q.NotifyPropertiesChanged();
+                item.NotifyPropertiesChanged();
             }
         }
         /// <summary>
@@ -229,27 +229,27 @@ namespace SelsaRio.Classes
             if (PageContentsCollection?.Any(x => x.ContentType == MenuPageContentDataTemplate.ContentTypes.Upgrade) != true)
                 return;
 
-            foreach (var q in PageContentsCollection)
+            foreach (var item in PageContentsCollection)
             {
-                if (q.ContentType == default)
+                if (item.ContentType == default)
                     continue;
 
-                switch (q.ContentType)
+                switch (item.ContentType)
                 {
                     case MenuPageContentDataTemplate.ContentTypes.Upgrade:
-                        q.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Processed;
+                        item.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Processed;
                         break;
                     case MenuPageContentDataTemplate.ContentTypes.Ingredient:
-                        q.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Unknown;
+                        item.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Unknown;
                         break;
                     case MenuPageContentDataTemplate.ContentTypes.Product:
-                        q.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Unknown;
+                        item.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Unknown;
                         break;
                     default:
-                        q.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Unknown;
+                        item.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Unknown;
                         break;
                 }
-                q.NotifyPropertiesChanged();
+                item.NotifyPropertiesChanged();
             }
 
             NotifyPropertyChanged();
@@ -264,8 +264,8 @@ namespace SelsaRio.Classes
             if (PageContentsCollection?.Any() != true)
                 return true;
 
-            var q = PageContentsCollection.Where(x => x.IsSelected).FirstOrDefault();
-            var toAdd = q?.Product?.GetIngredients()?.ToList();
+            var selectedItem = PageContentsCollection.Where(x => x.IsSelected).FirstOrDefault();
+            var toAdd = selectedItem?.Product?.GetIngredients()?.ToList();
 
             if (toAdd?.Any() != true)
                 return true;
@@ -285,14 +285,14 @@ namespace SelsaRio.Classes
                 }
             }
 
-            if (q != null)
+            if (selectedItem != null)
             {
                 // At most 3 ToAdd ingredients of the first selected product are appended. For
                 // example, 5 such ingredients give 3 new entries.
                 var toTake = toAdd.Where(query => query.IngredientType == SectionProductIngredient.TypeEnum.ToAdd).Take(3);
                 var elements = toTake.Select(query => new MenuPageContentDataTemplate(query, parentWidth)).ToList();
-                foreach (var q2 in elements)
-                    PageContentsCollection.Add(q2);
+                foreach (var element in elements)
+                    PageContentsCollection.Add(element);
 
                 NotifyPropertyChanged();
                 return false;
@@ -309,8 +309,8 @@ namespace SelsaRio.Classes
             if (PageContentsCollection?.Any() != true)
                 return true;
 
-            var q = PageContentsCollection.FirstOrDefault(x => x.IsSelected);
-            var toAdd = q?.Product?.GetIngredients()?.ToList();
+            var selectedItem = PageContentsCollection.FirstOrDefault(x => x.IsSelected);
+            var toAdd = selectedItem?.Product?.GetIngredients()?.ToList();
 
             if (toAdd?.Any() != true)
                 return true;
@@ -334,22 +334,22 @@ namespace SelsaRio.Classes
         }
         /// <summary>
         /// When clear is true, earlier ingredient entries are removed first. Otherwise new ones are
-        /// appended after them. Up to ToTake ToAdd ingredients come from the first selected
+        /// appended after them. Up to count ToAdd ingredients come from the first selected
         /// product.
         /// </summary>
-        public void AddIngredientsLive(int ToTake, bool clear)
+        public void AddIngredientsLive(int count, bool clear)
         {
             if (clear) RemoveUpgradeContent(MenuPageContentDataTemplate.ContentTypes.Ingredient);
 
-            var q = SelectedItems.FirstOrDefault();
+            var selectedProduct = SelectedItems.FirstOrDefault();
             // Nothing is added while no item is selected.
-            if (q == null) return;
+            if (selectedProduct == null) return;
 
-            var toAdd = q.GetIngredients().ToList();
-            var toTake = toAdd.Where(query => query.IngredientType == SectionProductIngredient.TypeEnum.ToAdd).Take(ToTake);
+            var toAdd = selectedProduct.GetIngredients().ToList();
+            var toTake = toAdd.Where(query => query.IngredientType == SectionProductIngredient.TypeEnum.ToAdd).Take(count);
             var elements = toTake.Select(query => new MenuPageContentDataTemplate(query, AvailableWidth)).ToList();
-            foreach (var q2 in elements)
-                PageContentsCollection.Add(q2);
+            foreach (var element in elements)
+                PageContentsCollection.Add(element);
         }
 
         public MenuPageDataTemplate(SectionProductObject baseProduct, MenuLevel menu, int combinedMaxSize, CartItem cartItem, IEnumerable<SectionProductObject> selectedProducts)
@@ -368,30 +368,30 @@ namespace SelsaRio.Classes
                 // overrides both to Unknown. Ingredients always start OnHold.
                 if (pageContent.Any(q => q.ContentType == MenuPageContentDataTemplate.ContentTypes.Upgrade))
                 {
-                    var q3 = pageContent?.Any(q => q.ContentType == MenuPageContentDataTemplate.ContentTypes.Ingredient) == true;
-                    var q2 = pageContent?.Any(q => q.ContentType == MenuPageContentDataTemplate.ContentTypes.Product) == true;
-                    foreach (var q in pageContent)
+                    var hasIngredients = pageContent?.Any(q => q.ContentType == MenuPageContentDataTemplate.ContentTypes.Ingredient) == true;
+                    var hasProducts = pageContent?.Any(q => q.ContentType == MenuPageContentDataTemplate.ContentTypes.Product) == true;
+                    foreach (var item in pageContent)
                     {
                         // Items whose ContentType equals the enum's default value keep whatever
                         // state GetPageContent gave them.
-                        if (q.ContentType == default)
+                        if (item.ContentType == default)
                             continue;
 
-                        switch (q.ContentType)
+                        switch (item.ContentType)
                         {
                             case MenuPageContentDataTemplate.ContentTypes.Upgrade:
-                                q.ContentTypeState = q3 ? MenuPageContentDataTemplate.ContentTypeStates.OnHold : MenuPageContentDataTemplate.ContentTypeStates.Visible;
-                                if (q2) 
-                                    q.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Unknown;
+                                item.ContentTypeState = hasIngredients ? MenuPageContentDataTemplate.ContentTypeStates.OnHold : MenuPageContentDataTemplate.ContentTypeStates.Visible;
+                                if (hasProducts) 
+                                    item.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Unknown;
                                 break;
                             case MenuPageContentDataTemplate.ContentTypes.Ingredient:
-                                q.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.OnHold;
+                                item.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.OnHold;
                                 break;
                             case MenuPageContentDataTemplate.ContentTypes.Product:
-                                q.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Unknown;
+                                item.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Unknown;
                                 break;
                             default:
-                                q.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Unknown;
+                                item.ContentTypeState = MenuPageContentDataTemplate.ContentTypeStates.Unknown;
                                 break;
                         }
                     }

@@ -19,12 +19,12 @@ namespace SelsaRio.Classes
 
             try
             {
-                var query = ApplicationManager.Instance.CurrentCart?.Lines;
-                // When CurrentCart is null, query is null and Any throws; the catch turns that
+                var lines = ApplicationManager.Instance.CurrentCart?.Lines;
+                // When CurrentCart is null, lines is null and Any throws; the catch turns that
                 // into a null result.
-                if (query.Any())
+                if (lines.Any())
                 {
-                    items = query.Where(query => !query.ParentId.HasValue).Select(query => new OrderSummaryItemDataTemplate(query));
+                    items = lines.Where(query => !query.ParentId.HasValue).Select(query => new OrderSummaryItemDataTemplate(query));
                 }
             }
             catch (Exception) { }
@@ -33,13 +33,13 @@ namespace SelsaRio.Classes
         }
 
         /// <summary>
-        /// Walks the tree depth-first and appends every descendant of baseItem into mybase, so each
+        /// Walks the tree depth-first and appends every descendant of baseItem into descendants, so each
         /// child comes right before its own children.
         /// </summary>
-        private void GetDescriptionFromChildsList(List<OrderSummaryItemDataTemplate> mybase, CartItem baseItem)
+        private void GetDescriptionFromChildsList(List<OrderSummaryItemDataTemplate> descendants, CartItem baseItem)
         {
-            if (mybase == null)
-                mybase = new List<OrderSummaryItemDataTemplate>();
+            if (descendants == null)
+                descendants = new List<OrderSummaryItemDataTemplate>();
 
             var childs = ApplicationManager.Instance.CurrentCart.Lines.Where(query => query.ParentId == baseItem.Id);
 
@@ -48,8 +48,8 @@ namespace SelsaRio.Classes
 
             foreach(var child in childs)
             {
-                mybase.Add(new OrderSummaryItemDataTemplate(child));
-                GetDescriptionFromChildsList(mybase, child);
+                descendants.Add(new OrderSummaryItemDataTemplate(child));
+                GetDescriptionFromChildsList(descendants, child);
             }
         }
 

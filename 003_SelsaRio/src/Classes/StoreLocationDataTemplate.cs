@@ -13,11 +13,11 @@ namespace SelsaRio.Classes
         /// </summary>
         public static async Task<List<StoreLocationDataTemplate>> GetStoreLocations(List<StoreObject> storeObjects)
         {
-            var StoreLocations = new List<StoreLocationDataTemplate>();
+            var storeLocations = new List<StoreLocationDataTemplate>();
             if (storeObjects == null)
                 storeObjects = await ApplicationManager.Instance.GetAllStores(true);
             if (storeObjects?.Count == 0)
-                return StoreLocations;
+                return storeLocations;
 
             storeObjects = storeObjects?.OrderBy(query => query.Distance)?.ToList();
 
@@ -60,11 +60,11 @@ namespace SelsaRio.Classes
                 // one. Stores with no hours for today keep BusinessHours null.
                 if (store.StoreBusinessHour != null && store.StoreBusinessHour.Count > 0 && store.StoreBusinessHour.Any(q => q.DayOfWeek == (weekDay + 1)))
                 {
-                    var Today = store.StoreBusinessHour.FirstOrDefault(q => q.DayOfWeek == (weekDay + 1));
+                    var todayHours = store.StoreBusinessHour.FirstOrDefault(q => q.DayOfWeek == (weekDay + 1));
 
-                    var closeHour = Today.GetTimeClose().ToString("hh\\:mm");
+                    var closeHour = todayHours.GetTimeClose().ToString("hh\\:mm");
                     // Assumes TimeOpen begins with "hh:mm" and is at least 5 characters long.
-                    var openHour = Today.TimeOpen.Substring(0, 5);
+                    var openHour = todayHours.TimeOpen.Substring(0, 5);
 
                     item.BusinessHours = string.Format("{0} - {1}", openHour, closeHour);
                 }
@@ -74,13 +74,13 @@ namespace SelsaRio.Classes
                 item.Address = string.IsNullOrEmpty(store.address.ZipCode) ? store.address.Street : store.address.Street.Replace(store.address.ZipCode, "");
                 item.CPCodeText = store.address.ZipCode + " " + store.address.ZipCodeCity;
 
-                StoreLocations.Add(item);
+                storeLocations.Add(item);
             }
 
-            StoreLocations = StoreLocations.OrderBy(x => x.DistanceMeters).ToList();
+            storeLocations = storeLocations.OrderBy(x => x.DistanceMeters).ToList();
             
 
-            return StoreLocations;
+            return storeLocations;
         }
 
         #endregion
