@@ -134,7 +134,7 @@ public partial class CouponsMainPage : ContentPage
         // The loyalty call runs on a worker thread so the UI thread stays free to draw the overlay
         // and refresh spinner; a null result leaves challenges null rather than throwing.
         await Task.Run(() => {
-            challenges = ((Manager)ApplicationManager.Instance).LoyaltyManager.GetClientChallenges(false)?.ToList();
+            challenges = ApplicationManager.Instance.LoyaltyManager.GetClientChallenges(false)?.ToList();
         });
 
         ChallengeModels = challenges?.Select(query => new ChallengeModel(query)).ToList();

@@ -43,7 +43,7 @@ public partial class HomeNotificationsPage : ContentPage
         
         await Task.Run(() => 
         {
-            messages = ((RestaurantApp.Manager)ApplicationManager.Instance).GetInboxMessages(true);
+            messages = ApplicationManager.Instance.GetInboxMessages(true);
         });
 
         // A null result from the manager leaves MessageModels null; ApplyData then binds an empty
@@ -102,7 +102,7 @@ public partial class HomeNotificationsPage : ContentPage
         // on the UI thread.
         Dispatcher.Dispatch(EnableLoadingOverlay);
 
-        item.NotificationMessage.ArchiveMessage((RestaurantApp.Manager)ApplicationManager.Instance);
+        item.NotificationMessage.ArchiveMessage(ApplicationManager.Instance);
 
         await LoadData();
     }

@@ -63,9 +63,9 @@ public partial class OrderChosenMenuPage : ContentPage
 
                             var addedLine = ApplicationManager.Instance.CurrentCart.Add(sectionProductObject,
                                                             1,
-                                                            out List<SectionProductObject> hintSources,
+                                                            out _,
                                                             out string errorMessage,
-                                                            out List<SectionProductObject> removedProducts,
+                                                            out _,
                                                             out _,
                                                             out _);
 
@@ -208,11 +208,11 @@ public partial class OrderChosenMenuPage : ContentPage
             // An empty cart has nothing to abandon, so no popup is shown.
             if (ApplicationManager.Instance.CurrentCart.Count < 1) { return true; }
 
-            ChoicePopUp alertPopUp = new ChoicePopUp("", AppResources.OrderMainPage_Cancel);
-            object _result = await this.ShowPopupAsync(alertPopUp);
+            ChoicePopUp choicePopUp = new ChoicePopUp("", AppResources.OrderMainPage_Cancel);
+            object result = await this.ShowPopupAsync(choicePopUp);
             // Only an explicit true from the popup clears the cart. A false or non-bool result,
             // such as a dismissed popup, keeps the cart and returns false.
-            if (_result is bool response)
+            if (result is bool response)
             {
                 if (response)
                 {
@@ -294,8 +294,7 @@ public partial class OrderChosenMenuPage : ContentPage
         RestaurantAddress = OrderMainPage.ChosenRestaurant.Address;
         RestaurantCity = OrderMainPage.ChosenRestaurant.City;
 
-        // Levels load on a background thread. Both Loaded and Appearing start this load, so it can
-        // run more than once for the same page.
+        // Levels load on a background thread, each time the page is loaded.
         Task.Run(LoadMenuLevels);
     }
 
@@ -377,8 +376,6 @@ public partial class OrderChosenMenuPage : ContentPage
         // Se é submenu, guardar no SelectedContent para que possa ser emitido depois
         if (menuProduct.Product.IsMenu) { SelectedContent = menuProduct; }
 
-        var highlightedItem = MenuLevelsCollection.Where(query => query.IsSelected).FirstOrDefault();
-
         // Advancing happens only when no submenu is pending.
         if (!CheckForPendingSubmenu()) { GoNextStep(menuProduct); }
 
@@ -433,7 +430,6 @@ public partial class OrderChosenMenuPage : ContentPage
 
         UpdateTotalPriceAndCount();
 
-        var ingredientes = ChosenProductIngredients;
         int modificableIndex = MenuLevelsCollection.IndexOf(modificables);
         foreach (var pageDataTemplate in MenuPagesCollection[modificableIndex].PageContentsCollection)
         {
@@ -473,12 +469,12 @@ public partial class OrderChosenMenuPage : ContentPage
         if (btn == null) { return; }
         btn.IsEnabled = false;
 
-        MenuIngredientDataTemplate menuProduct = btn.BindingContext as MenuIngredientDataTemplate;
+        MenuIngredientDataTemplate ingredientTemplate = btn.BindingContext as MenuIngredientDataTemplate;
         // An ingredient template only changes its own quantity. A page-content entry also records
         // its ingredient on the selected level.
-        if (menuProduct != null)
+        if (ingredientTemplate != null)
         {
-            menuProduct.Quantity++;
+            ingredientTemplate.Quantity++;
             btn.IsEnabled = true;
         }
         else
@@ -503,8 +499,8 @@ public partial class OrderChosenMenuPage : ContentPage
         if (btn == null) { return; }
         btn.IsEnabled = false;
 
-        MenuIngredientDataTemplate menuProduct = btn.BindingContext as MenuIngredientDataTemplate;
-        if (menuProduct == null)
+        MenuIngredientDataTemplate ingredientTemplate = btn.BindingContext as MenuIngredientDataTemplate;
+        if (ingredientTemplate == null)
         {
             // A page-content entry lowers its own quantity (never below 0), which it mirrors onto
             // its ingredient, the one Increase recorded on the selected level.
@@ -517,7 +513,7 @@ public partial class OrderChosenMenuPage : ContentPage
         }
 
         // The quantity never goes below 0.
-        if (menuProduct.Quantity > 0) { menuProduct.Quantity--; }
+        if (ingredientTemplate.Quantity > 0) { ingredientTemplate.Quantity--; }
         btn.IsEnabled = true;
     }
     #endregion

@@ -72,7 +72,7 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
         // Remove o item atual da compra
         if (CartItem is not null)
         {
-            ((RestaurantApp.Manager)ApplicationManager.Instance).CurrentCart.Remove(CartItem, true);
+            ApplicationManager.Instance.CurrentCart.Remove(CartItem, true);
         }
 
         // Adiciona os itens todos
@@ -92,7 +92,7 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
                 int iLevel = MenuPage.Menu.Level;
                 // Once a menu parent line is known, a page whose level already has a child under
                 // that parent is skipped, so the same level is never added twice.
-                if (((RestaurantApp.Manager)ApplicationManager.Instance).CurrentCart.Lines.Where(query => query.ParentId == MenuAddedLine && query.MenuLevel == iLevel)?.Count() > 0)
+                if (ApplicationManager.Instance.CurrentCart.Lines.Where(query => query.ParentId == MenuAddedLine && query.MenuLevel == iLevel)?.Count() > 0)
                 {
                     continue;
                 }
@@ -107,7 +107,7 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
                 {
                     // Primeiro item do combo
                     // Adiciona o item do menu
-                    ((RestaurantApp.Manager)ApplicationManager.Instance).CurrentCart.Add(ProductObject, 1, out _, out _, out _, out _, out _);
+                    ApplicationManager.Instance.CurrentCart.Add(ProductObject, 1, out _, out _, out _, out _, out _);
                 }
 
                 // Caso ingredientes acompanhem itens adicionais, grava a lista para ser adicionada quando chegar nos itens adicionais
@@ -127,7 +127,7 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
                     // own extra.
                     for (int index2 = 0; index2 < quantity; index2++)
                     {
-                        choosenAdditional = ((RestaurantApp.Manager)ApplicationManager.Instance).CurrentCart.Add(selectedProduct.Product, 1, out _, out _, out _, out _, out _);
+                        choosenAdditional = ApplicationManager.Instance.CurrentCart.Add(selectedProduct.Product, 1, out _, out _, out _, out _, out _);
 
                         // Primeiro ingrediente selecionado onde a lista de itens adicionais tem o primeiro item igual ao ingrediente (nesse caso, serão os ingredientes adicionais do item correspondente) > adiciona os itens na lista
                         // A unit the cart refused takes no extra.
@@ -142,7 +142,7 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
                             }
                             if (additionalValues.Any())
                             {
-                                var addDetailProduct = ((RestaurantApp.Manager)ApplicationManager.Instance).CurrentCart.Add(additionalValues.FirstOrDefault(), 1, out _, out _, out _, out _, out _);
+                                ApplicationManager.Instance.CurrentCart.Add(additionalValues.FirstOrDefault(), 1, out _, out _, out _, out _, out _);
                                 additionalValues = additionalValues.Skip(1).ToList();
                             }
                         }
@@ -174,7 +174,7 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
                             // Caso só exista um item selecionável na primeira página, não existe validação de quantidade, e faz a adição normal sem vincular os filhos
                             mainProduct = ProductObject;
                         }
-                        else if (((RestaurantApp.Manager)ApplicationManager.Instance).CurrentCart.Add(ProductObject, 1, out _, out _, out _, out _, out _) is null)
+                        else if (ApplicationManager.Instance.CurrentCart.Add(ProductObject, 1, out _, out _, out _, out _, out _) is null)
                         {
                             // Adiciona o item do menu
                             return;
@@ -182,7 +182,7 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
                     }
 
                     // A linked cart item id below zero means no parent, so -1 is passed.
-                    choosenLine = ((RestaurantApp.Manager)ApplicationManager.Instance).CurrentCart.Add(mainProduct, 1, out _, out _, out _, out _, out _, parentId: LinkedCartItemId >= 0 ? LinkedCartItemId : -1);
+                    choosenLine = ApplicationManager.Instance.CurrentCart.Add(mainProduct, 1, out _, out _, out _, out _, out _, parentId: LinkedCartItemId >= 0 ? LinkedCartItemId : -1);
                     // As with the combo product above, a line the cart refused stops the method.
                     if (choosenLine is null)
                         return;
@@ -202,14 +202,14 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
 
                         foreach (var detailProduct in MenuPage.SelectedSubItems)
                         {
-                            ((RestaurantApp.Manager)ApplicationManager.Instance).CurrentCart.Add(detailProduct, 1, out _, out _, out _, out _, out _);
+                            ApplicationManager.Instance.CurrentCart.Add(detailProduct, 1, out _, out _, out _, out _, out _);
                         }
                         #endregion
                     }
 
                     // This resolves the menu parent line of the added line, which is -1 when the
                     // added line is itself top-level.
-                    MenuAddedLine = GetMenuParentLine(((RestaurantApp.Manager)ApplicationManager.Instance).CurrentCart, choosenLine.ParentId);
+                    MenuAddedLine = GetMenuParentLine(ApplicationManager.Instance.CurrentCart, choosenLine.ParentId);
 
                     // Caso não, é a linha principal do menu, que salva o index dela
                     if (MenuAddedLine == -1)
@@ -233,7 +233,7 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
             if (MenuAddedLine >= 0)
             {
                 // Caso tenha sido adicionado um item na linha do menu, tenta localizar as linhas dos itens que fazem parte do menu, para adicionar os ingredientes nesses itens
-                lines = ((RestaurantApp.Manager)ApplicationManager.Instance).CurrentCart.Lines.Where(query => (query.ParentId == MenuAddedLine && (query.ProductIngredients?.Count() > 0)
+                lines = ApplicationManager.Instance.CurrentCart.Lines.Where(query => (query.ParentId == MenuAddedLine && (query.ProductIngredients?.Count() > 0)
                 || (query.Id == MenuAddedLine && query.ProductIngredients?.Count() > 0)
                 ));
                 if (lines is not null && lines.Count() > 0)
@@ -254,7 +254,7 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
             else if (MenuLine >= 0)
             {
                 // No caso de existir os itens adicionais, faz a adição dos ingredientes nas linhas dos produtos que foram adicionados atráves do menu, a linha deles é o ParentId da principal
-                lines = ((RestaurantApp.Manager)ApplicationManager.Instance).CurrentCart.Lines.Where(query => query.Id == MenuLine && query.ProductIngredients?.Count() > 0);
+                lines = ApplicationManager.Instance.CurrentCart.Lines.Where(query => query.Id == MenuLine && query.ProductIngredients?.Count() > 0);
                 if (lines is not null && lines.Count() > 0)
                 {
                     foreach (var line in lines)

@@ -59,6 +59,6 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
         // aligned with MenuPagesCollection.
         MenuLevelsCollection[SelectedLevelIndex].IsSelected = true;
         MenuLevelTitle = MenuPagesCollection[SelectedLevelIndex].MenuLevelTitle;
-        Dispatcher.Dispatch(new Action(TurnOffLoadingOverlay));
+        Dispatcher.Dispatch(TurnOffLoadingOverlay);
     }
 }

@@ -25,8 +25,8 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
     public OrderChosenMenuPage()
     {
         InitializeComponent();
-        // XAML bindings resolve against this page's own properties, such as ProductObject and
-        // isSubMenu.
+        // The bindings of the page built in code resolve against this page's own properties, such
+        // as TotalPriceValueText and MenuLevelTitle.
         this.BindingContext = this;
     }
 

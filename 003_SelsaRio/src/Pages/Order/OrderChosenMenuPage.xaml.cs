@@ -115,7 +115,7 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
 	/// <summary>
 	/// The cart line that has the Id of ProductObject (the line being edited), or null.
 	/// </summary>
-	private CartItem CartItem => ((Manager)ApplicationManager.Instance).CurrentCart.Lines.FirstOrDefault(query => { return query.Id == ProductObject.Id; });
+	private CartItem CartItem => ApplicationManager.Instance.CurrentCart.Lines.FirstOrDefault(query => { return query.Id == ProductObject.Id; });
 	private List<MenuIngredientDataTemplate> ChosenProductIngredients { get; set; }
 	private List<NutricionalInfoDataTemplate> ProductNutricionalInfo { get; set; }
 	public List<CombinedMenuLevel> MenuLevels { get; set; }
@@ -136,7 +136,7 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
 		//Product without menu or ingredients so add and go back to menu.
 		if (menuTemplates.Count == 1 && menuTemplates[0].NotMenuLevel && menuTemplates[0].MenuLevel.Products.Count == 1)
 		{
-			((Manager)ApplicationManager.Instance).CurrentCart.Add(ProductObject, 1, out _, out _, out _, out _, out _);
+			ApplicationManager.Instance.CurrentCart.Add(ProductObject, 1, out _, out _, out _, out _, out _);
 			// Navigation happens on the dispatcher, and ProductAdded is set after the navigation
 			// call so the previous page can read it when it reappears.
 			Dispatcher.Dispatch(async () =>
@@ -158,7 +158,7 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
 		// or fewer than one product, or a single product that is itself a menu or has ingredients.
 		// Fixed single-product levels get no page of their own.
 		MenuLevels = menuTemplates.Select(query => { return query.MenuLevel; }).Where((query, index) => { return (index == 0 || query.Products?.Count != 1 || (query.Products?.Count == 1 && (query.Products.First().IsMenu || query.Products.First().GetIngredients()?.Count() > 0))); }).Select(query => { return new CombinedMenuLevel(query); }).ToList();
-		var cartLines = ((Manager)ApplicationManager.Instance).CurrentCart.Lines;
+		var cartLines = ApplicationManager.Instance.CurrentCart.Lines;
 		List<CartItem> cartItems = null;
 		var levelSelectedProducts = new List<List<SectionProductObject>>();
 
@@ -178,10 +178,10 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
 	private void UpdateTotalPriceAndCount()
 	{
 		// The cart count is converted to int, so any fractional count is rounded before display.
-		CartItemsCount = Convert.ToInt32(((Manager)ApplicationManager.Instance).CurrentCart.Count).ToString();
+		CartItemsCount = Convert.ToInt32(ApplicationManager.Instance.CurrentCart.Count).ToString();
 		// The finalize button is enabled only when the cart has at least one top-level line, that
 		// is one with no ParentId.
-		FinalizeButtonIsEnabled = ((Manager)ApplicationManager.Instance).CurrentCart.Lines.Where(query => query.ParentId == null).Any();
+		FinalizeButtonIsEnabled = ApplicationManager.Instance.CurrentCart.Lines.Where(query => query.ParentId == null).Any();
 
 		// Count and button state are refreshed even before the menu pages are built; the price
 		// work below needs them.
@@ -194,7 +194,7 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
 		var currentIngredients = MenuLevelsCollection.SelectMany(query => query.Ingredients);
 
 		// The label shows the cart total, not the sum computed below.
-		TotalPriceValueText = UnifiedUtils.GetCurrencyString(((Manager)ApplicationManager.Instance).CurrentCart?.Total);
+		TotalPriceValueText = UnifiedUtils.GetCurrencyString(ApplicationManager.Instance.CurrentCart?.Total);
 		TotalPrice_Label.Text = TotalPriceValueText;
 
 		// Adds price times quantity for selected product contents, for all ingredients and for
@@ -204,19 +204,18 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
 			.Select(query => (query.Product.Price ?? 0) * query.Quantity).Concat(currentIngredients.Select(query => (query.Ingredient.Price ?? 0) * query.Quantity))
 			.Concat(currentPageContents.Where(query => query.ContentType.ToString().Contains("Suggestion")).SelectMany(query => query.SelectedSuggestions.Select(subquery => (subquery.Key.Price ?? 0) * subquery.Value))).Sum();
 
-		int productContentsCount = currentPageContents.Count(query => (int)query.ContentType == 0 || (query.ContentType) == MenuPageContentDataTemplate.ContentTypes.Product);
 		total += ProductObject?.Price ?? 0;
 		currentPageContents.SelectMany(query => query.SelectedSuggestions).Sum(query => query.Value);
 	}
 
 	private void PageMenuCompletedEvent(object sender, IEnumerable<SectionProductObject> e)
 	{
-		var Page = sender as OrderChosenMenuPage;
+		var subMenuPage = sender as OrderChosenMenuPage;
 
 		// Unsubscribes first so the sub-page keeps no link back to this page and can be released.
-		Page.MenuCompleted -= PageMenuCompletedEvent; //Remove this event for dispose the page normaly
+		subMenuPage.MenuCompleted -= PageMenuCompletedEvent; //Remove this event for dispose the page normaly
 
-		var selectedMenuContent = Page.Tag;
+		var selectedMenuContent = subMenuPage.Tag;
 		var targetPage = MenuPagesCollection.FirstOrDefault(query => { return query.PageContentsCollection.Contains(selectedMenuContent); });
 		int targetIndex = MenuPagesCollection.IndexOf(targetPage);
 		if (targetIndex >= 0)
@@ -224,7 +223,7 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
 			MenuPagesCollection[targetIndex].SelectedSubItems = e?.ToList();
 			// Stores the returned items under the sub-page product's ProductID, replacing any
 			// earlier entry.
-			MenuPagesCollection[targetIndex].DictionarySelectedSubItems = new Dictionary<long, IEnumerable<SectionProductObject>> { { Page.ProductObject.product.ProductID, e?.ToList() } };
+			MenuPagesCollection[targetIndex].DictionarySelectedSubItems = new Dictionary<long, IEnumerable<SectionProductObject>> { { subMenuPage.ProductObject.product.ProductID, e?.ToList() } };
 			// A null result means the user went back without choosing, so the selection that
 			// opened the sub-page is cleared.
 			if (e == null)
@@ -235,7 +234,7 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
 		}
 		// Continues with the next step only for sub-menu pages, so further sub-menus open on the
 		// same page.
-		if (Page.isSubMenu)
+		if (subMenuPage.isSubMenu)
 		{
 			//Now check if the product has another submenu to open in the same page.
 
@@ -246,9 +245,9 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
 	/// <summary>
 	/// Get the id of the top cart line that the given cart line belongs to
 	/// </summary>
-	private int GetMenuParentLine(Cart cart, int? line)
+	private int GetMenuParentLine(Cart cart, int? lineId)
 	{
-		var cartLine = cart.Lines.FirstOrDefault(query => query.Id == line);
+		var cartLine = cart.Lines.FirstOrDefault(query => query.Id == lineId);
 		if (cartLine == null)
 		{
 			return -1;
@@ -293,10 +292,10 @@ public partial class OrderChosenMenuPage : ContentPage, IQueryAttributable
 		this.SelectedContent = null;
 
 		//Check if the product is a Unique product without Menu or suggestions.
-		var hasMenu = productMenu.All(menu => { return menu.Products.Count == 1 && menu.Products.All(product => { return !product.HasIngredients() && !(product.GetSuggestions(false)?.Any() ?? false) && (!product.GetMenu(product.productStore.StoreID)?.Any() ?? true); }); });
+		var nothingToChoose = productMenu.All(menu => { return menu.Products.Count == 1 && menu.Products.All(product => { return !product.HasIngredients() && !(product.GetSuggestions(false)?.Any() ?? false) && (!product.GetMenu(product.productStore.StoreID)?.Any() ?? true); }); });
 		// When every menu level has exactly one product with no ingredients, suggestions or menu,
 		// there is nothing to choose, so no page is pushed and false is returned.
-		if (hasMenu)
+		if (nothingToChoose)
 		{
 			return false;
 		}

@@ -32,51 +32,51 @@ public partial class OrderMainPage : ContentPage, INotifyPropertyChanged
                 Name = "CommonStates"
             };
 
-            var visualState = new VisualState
+            var normalState = new VisualState
             {
                 Name = "Normal"
             };
-            visualState.Setters.Add(new Setter
+            normalState.Setters.Add(new Setter
             {
                 Property = VisualElement.BackgroundColorProperty,
                 Value = Colors.Transparent
             });
-            visualState.Setters.Add(new Setter
+            normalState.Setters.Add(new Setter
             {
                 TargetName = "Label_MenuName",
                 Property = Label.FontAttributesProperty,
                 Value = FontAttributes.None
             });
-            visualState.Setters.Add(new Setter
+            normalState.Setters.Add(new Setter
             {
                 TargetName = "Label_MenuName",
                 Property = Label.TextColorProperty,
                 Value = FindResource("MainYellow")
             });
-            visualStateGroup.States.Add(visualState);
+            visualStateGroup.States.Add(normalState);
 
-            var visualState2 = new VisualState
+            var selectedState = new VisualState
             {
                 Name = "Selected"
             };
-            visualState2.Setters.Add(new Setter
+            selectedState.Setters.Add(new Setter
             {
                 Property = VisualElement.BackgroundColorProperty,
                 Value = Colors.Transparent
             });
-            visualState2.Setters.Add(new Setter
+            selectedState.Setters.Add(new Setter
             {
                 TargetName = "Label_MenuName",
                 Property = Label.FontAttributesProperty,
                 Value = FontAttributes.Bold
             });
-            visualState2.Setters.Add(new Setter
+            selectedState.Setters.Add(new Setter
             {
                 TargetName = "Label_MenuName",
                 Property = Label.TextColorProperty,
                 Value = Colors.Black
             });
-            visualStateGroup.States.Add(visualState2);
+            visualStateGroup.States.Add(selectedState);
             // The groups sit on the root because the selection control sets "Normal" and
             // "Selected" on the item's root element, so setters reach the label by name.
             VisualStateManager.GetVisualStateGroups(horizontalStackLayout).Add(visualStateGroup);

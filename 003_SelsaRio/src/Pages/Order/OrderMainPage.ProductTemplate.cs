@@ -61,7 +61,7 @@ public partial class OrderMainPage : ContentPage, INotifyPropertyChanged
 		infoGrid.Children.Add(productImage);
 		infoGrid.Children.Add(productNameLabel);
 
-		// The price, right-aligned beside the name (the XAML row's price label).
+		// The price, right-aligned beside the name.
 		var productPriceLabel = new Label { HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.Center, TextColor = Colors.Black, Style = productNameLabel.Style };
 		productPriceLabel.SetBinding(Label.TextProperty, "PriceString");
 		Grid.SetColumn(productPriceLabel, 1);

@@ -231,7 +231,7 @@ public partial class OrderMainPage : ContentPage, INotifyPropertyChanged
         if (ApplicationManager.Instance.CurrentCart.Count >= 1)
         {
             var Prompt = new ChoicePopUp("", AppResources.OrderMainPage_Cancel);
-            var Result = await this.ShowPopupAsync(Prompt) as bool?;
+            var Result = await this.ShowPopupAsync(Prompt);
             if (Result is bool AgreedToCancel)
             {
                 if (AgreedToCancel)
@@ -302,7 +302,7 @@ public partial class OrderMainPage : ContentPage, INotifyPropertyChanged
         if (ApplicationManager.Instance.CurrentCart.Count >= 1)
         {
             var Prompt = new ChoicePopUp("", AppResources.OrderMainPage_Cancel);
-            var Result = await this.ShowPopupAsync(Prompt) as bool?;
+            var Result = await this.ShowPopupAsync(Prompt);
             if (Result is bool AgreedToCancel)
             {
                 if (AgreedToCancel)
@@ -331,7 +331,7 @@ public partial class OrderMainPage : ContentPage, INotifyPropertyChanged
     private void ProductInfo_Tapped(object sender, TappedEventArgs e)
     {
         // Taps from anything other than a grid bound to a product are ignored.
-        if (!((sender as Grid) is Grid SelectedGrid)) { return; }
+        if (!(sender is Grid SelectedGrid)) { return; }
         if (!(SelectedGrid.BindingContext is MenuProductDataTemplate Product)) { return; }
 
         var infoPopup = new MenuInfoPopUp(Product.Name, Product.ImagePath, Product.Product.productTranslation.Description, AppResources.General_Ok);
@@ -339,14 +339,14 @@ public partial class OrderMainPage : ContentPage, INotifyPropertyChanged
     }
     private async void Product_Button_Clicked(object sender, EventArgs e)
     {
-        if (!((sender as ImageButton) is ImageButton SelectedButton)) { return; }
+        if (!(sender is ImageButton SelectedButton)) { return; }
         if (!(SelectedButton.BindingContext is MenuProductDataTemplate Product)) { return; }
         if (Product.TagObject == null) { return; }
-        if (!(Product.TagObject is SectionProductObject Family)) { return; }
+        if (!(Product.TagObject is SectionProductObject SectionProduct)) { return; }
 
         // Menu items go to their own page to pick options; the ProductPicked flag stops a second
         // tap from navigating twice before the page reappears and resets it.
-        if (Family.IsMenu)
+        if (SectionProduct.IsMenu)
         {
             // Controls are disabled before the ProductPicked check, so a repeated tap leaves them
             // disabled until the page reappears.
@@ -355,7 +355,7 @@ public partial class OrderMainPage : ContentPage, INotifyPropertyChanged
             ProductPicked = true;
             var navigationParameters = new Dictionary<string, object>
             {
-                {"ChosenProductObject", Family }
+                {"ChosenProductObject", SectionProduct }
             };
             await Utils.NavigateToPage("OrderChosenMenuPage", navigationParameters);
         }
@@ -378,7 +378,7 @@ public partial class OrderMainPage : ContentPage, INotifyPropertyChanged
             // Clears the selection so tapping the same product again is handled as a new choice.
             MenuProducts_CollectionView.SelectedItem = null;
             // Adds one unit of this product to the current cart.
-            ApplicationManager.Instance.CurrentCart.Add(Family, 1.0m, null, null, false);
+            ApplicationManager.Instance.CurrentCart.Add(SectionProduct, 1.0m, null, null, false);
             UpdateTotalPriceAndCart();
             await AnimateProductAdded();
         }
