@@ -74,14 +74,14 @@ public partial class CardMainPage : ContentPage
         QRCodeString = CardNumber;
         CardNumberString = $"Nº {CardNumber}";
         AvailableBalance = UnifiedUtils.GetCurrencyString(ApplicationManager.Instance.LoyaltyManager.GetConvertedPoints().GetValueOrDefault(), "pt-PT", false);
-        RestaurantApp.CardStatistic CardStatistic = null;
+        RestaurantApp.CardStatistic cardStatistic = null;
         // The statistics call runs on a worker thread so the UI thread stays free; the result is
         // read only after the await, once the assignment has finished.
         await Task.Run(() =>
         {
             try
             {
-                CardStatistic = ApplicationManager.Instance.LoyaltyManager.GetCardStatisticDiscounts(false);
+                cardStatistic = ApplicationManager.Instance.LoyaltyManager.GetCardStatisticDiscounts(false);
             }
             catch (Exception)
             {
@@ -89,7 +89,7 @@ public partial class CardMainPage : ContentPage
         });
         // Without statistics (a null answer or a failed call) the savings stay blank and the
         // overlay is still turned off.
-        CardSavings = UnifiedUtils.GetCurrencyString(CardStatistic?.Discount, "pt-PT", false);
+        CardSavings = UnifiedUtils.GetCurrencyString(cardStatistic?.Discount, "pt-PT", false);
 
         Dispatcher.Dispatch(() =>
         {

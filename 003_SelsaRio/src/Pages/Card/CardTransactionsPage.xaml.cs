@@ -431,7 +431,7 @@ public partial class CardTransactionsPage : ContentPage
         string token = await SecureStorage.Default.GetAsync("auth_token");
         string conektaId = await SecureStorage.Default.GetAsync("conekta_customer_id");
 
-        CardData? dataCard = new CardData();
+        CardData? dataCard;
         if (!string.IsNullOrWhiteSpace(conektaId))
         {
             dataCard = await AltCardService.BuscarDadosCartaoUsuarioExistente(conektaId, token);

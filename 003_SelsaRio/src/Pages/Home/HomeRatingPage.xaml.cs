@@ -161,8 +161,8 @@ public partial class HomeRatingPage : ContentPage
                     // The overlay turned on here is cleared by OnPopupButtonClicked when the popup
                     // reports back.
                     Dispatcher.Dispatch(EnableLoadingOverlay);
-                    var popup = new ReviewPopUp((long)model.Transaction.COD_TRANSACCAO);
-                    popup.PopupButtonClicked += new EventHandler<PopupEventArgs>(OnPopupButtonClicked);
+                    var popup = new ReviewPopUp(model.Transaction.COD_TRANSACCAO);
+                    popup.PopupButtonClicked += OnPopupButtonClicked;
                     await this.ShowPopupAsync(popup);
                 }
             }

@@ -97,12 +97,12 @@ public partial class MBWayPaymentPage : ContentPage
 
     private void BackArrow_Clicked(object sender, EventArgs e)
     {
-        var page = Shell.Current.Navigation.NavigationStack.ToArray();
+        var navigationStack = Shell.Current.Navigation.NavigationStack.ToArray();
 
         // Removes this page and the one beneath it before returning to the summary. This needs at
         // least two pages on the stack.
-        Shell.Current.Navigation.RemovePage(page[page.Count() - 1]);
-        Shell.Current.Navigation.RemovePage(page[page.Count() - 2]);
+        Shell.Current.Navigation.RemovePage(navigationStack[navigationStack.Count() - 1]);
+        Shell.Current.Navigation.RemovePage(navigationStack[navigationStack.Count() - 2]);
 
         Utils.NavigateToPage("OrderSummaryPage");
     }

@@ -24,7 +24,7 @@ public partial class OrderFollowPage
         }
     }
 
-    private void IsLoadingBarVisible(bool visible)
+    private void SetLoadingBarVisible(bool visible)
     {
         Loading_Border.IsVisible = visible;
         Loading.IsRunning = visible;
@@ -33,7 +33,7 @@ public partial class OrderFollowPage
     private void CloseLoadingPopup(bool close)
     {
         if (close)
-            IsLoadingBarVisible(false);
+            SetLoadingBarVisible(false);
     }
 
     /// <summary>
@@ -44,7 +44,7 @@ public partial class OrderFollowPage
     {
         if (sender is VisualElement element)
             element.IsEnabled = false;
-        IsLoadingBarVisible(true);
+        SetLoadingBarVisible(true);
     }
 
     /// <summary>
@@ -62,7 +62,7 @@ public partial class OrderFollowPage
             _ => "ProfileMainPage",
         });
 
-        IsLoadingBarVisible(false);
+        SetLoadingBarVisible(false);
         foreach (var menuButton in new[] { MenuButton_Home, MenuButton_Order, MenuButton_Card, MenuButton_Coupons, MenuButton_Profile })
             menuButton.IsEnabled = true;
     }
@@ -89,7 +89,7 @@ public partial class OrderFollowPage
         /// </summary>
         private static async Task GetOrdersHistory(OrderFollowPage page)
         {
-            page.IsLoadingBarVisible(true);
+            page.SetLoadingBarVisible(true);
 
             var orders = await Task.Run(() => ApplicationManager.Instance.LoyaltyManager.GetClientOrders());
             OrderStore.TransactionItems.Load(orders.DistinctBy(order => order.Number).ToDictionary(order => order.Number,
@@ -99,7 +99,7 @@ public partial class OrderFollowPage
             page.TransactionsHeader.IsVisible = OrderStore.TransactionItems.Count > 0;
             page.NoTransactions_Label.IsVisible = OrderStore.TransactionItems.Count == 0;
 
-            page.IsLoadingBarVisible(false);
+            page.SetLoadingBarVisible(false);
         }
     }
 }

@@ -23,8 +23,8 @@ namespace SelsaRio.Pages.Order
             InitializeComponent();
 
             // Both adding and deleting an item reload the history list.
-            OrderStore.TransactionItems.TransactionItemAdded += OnABContentChanged;
-            OrderStore.TransactionItems.TransactionItemDeleted += OnABContentChanged;
+            OrderStore.TransactionItems.TransactionItemAdded += OnTransactionItemsChanged;
+            OrderStore.TransactionItems.TransactionItemDeleted += OnTransactionItemsChanged;
 
             // Closes the bottom sheet when the CloseBottomSheet message arrives for this page.
             NotificationCenter.Subscribe<Model.Page>(this, Constants.CloseBottomSheet, (sender) => BT_Settings.Back());
@@ -487,7 +487,7 @@ namespace SelsaRio.Pages.Order
         private async void ContentPage_Loaded(object sender, EventArgs e)
         {
             // The first load of the history; later loads follow the store's events.
-            OnABContentChangedEvent();
+            LoadOrdersHistory();
 
             if (!string.IsNullOrWhiteSpace(EventViewModel.GetFinalMessageFromPedidoRealizado))
             {
@@ -527,7 +527,7 @@ namespace SelsaRio.Pages.Order
             {
                 // Runs whether or not the pop succeeds, so the loading bar is never left on after
                 // a failed navigation.
-                IsLoadingBarVisible(false);
+                SetLoadingBarVisible(false);
             }
         }
 
@@ -540,18 +540,18 @@ namespace SelsaRio.Pages.Order
             Profile_Tapped(null, null);
         }
 
-        private async void OnABContentChanged(object sender, EventArgs e)
+        private async void OnTransactionItemsChanged(object sender, EventArgs e)
         {
             // Store events can be raised off the UI thread. The loading popup is closed and the
             // history is reloaded on the main thread because both change views.
             await Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync(() =>
             {
                 CloseLoadingPopup(true);
-                OnABContentChangedEvent();
+                LoadOrdersHistory();
             });
         }
 
-        private async void OnABContentChangedEvent()
+        private async void LoadOrdersHistory()
         {
             DynamicHelper response = new OrdersHistoryPageRules().GetDynamicFunction(OrdersHistoryPageRules.eFunctions.GetOrdersHistory, this);
             await response.MethodToExecute();

@@ -151,10 +151,10 @@ public partial class OrderSuccessfulPage : ContentPage
         // ChosenRestaurant, so it must be set before this page loads.
         RestaurantAddress = OrderMainPage.ChosenRestaurant.Address;
         RestaurantCity = OrderMainPage.ChosenRestaurant.City;
-        LoadPaymentDeatils();
+        LoadPaymentDetails();
     }
 
-    private async void LoadPaymentDeatils()
+    private async void LoadPaymentDetails()
     {
         // The overlay also disables the follow-order button until loading finishes.
         Dispatcher.Dispatch(EnableLoadingOverlay);

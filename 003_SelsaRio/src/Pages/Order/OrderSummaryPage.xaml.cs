@@ -244,8 +244,8 @@ namespace SelsaRio.Pages.Order
 			string question = AppResources.OrderSummaryPage_Has_Label + " \n";
 			question += AvailableBalance + "\n";
 			question += AppResources.OrderSummaryPage_InYourCard_Label + "\n" + AppResources.OrderSummaryPage_WanToUse_Label;
-			var _abandonCartPopUp = new ChoicePopUp(AppResources.OrderSummaryPage_BalanceIn_Label + " " + AppResources.OrderSummaryPage_Card, question);
-			var response = await this.ShowPopupAsync(_abandonCartPopUp);
+			var useBalancePopUp = new ChoicePopUp(AppResources.OrderSummaryPage_BalanceIn_Label + " " + AppResources.OrderSummaryPage_Card, question);
+			var response = await this.ShowPopupAsync(useBalancePopUp);
 			if (response is bool userChoice)
 			{
 				if (userChoice)
@@ -578,11 +578,9 @@ namespace SelsaRio.Pages.Order
 		private async Task LoyaltyDontUseBalance()
 		{
 			AskUseCardBalance = true;
-			var cartValidation = ValidationResult.OK;
-
 			await Task.Run(() =>
 			{
-				cartValidation = ApplicationManager.Instance.CurrentCart.ApplyLoyalty(true);
+				ApplicationManager.Instance.CurrentCart.ApplyLoyalty(true);
 			});
 		}
 

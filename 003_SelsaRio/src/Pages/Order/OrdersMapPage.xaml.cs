@@ -177,8 +177,7 @@ namespace SelsaRio.Pages.Order
 
             Dispatcher.Dispatch(EnableLoadingOverlay);
             if (sender is not Grid storeItem) return;
-            var binding = storeItem.BindingContext;
-            if (binding is StoreLocationDataTemplate restaurant)
+            if (storeItem.BindingContext is StoreLocationDataTemplate restaurant)
             {
                 if (ApplicationManager.Application_Disable_Request)
                     await this.ShowPopupAsync(new AlertPopUp("Aviso",

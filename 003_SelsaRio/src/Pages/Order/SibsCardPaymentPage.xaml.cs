@@ -61,7 +61,7 @@ public partial class SibsCardPaymentPage : ContentPage
         // The handler is attached only after a URL exists, so an empty URL never triggers payment;
         // removing it first keeps one subscription when the page loads again.
         SibsPayment_WebView.Navigated -= WebViewSIBSNavigatedEvent;
-        SibsPayment_WebView.Navigated += new EventHandler<WebNavigatedEventArgs>(WebViewSIBSNavigatedEvent);
+        SibsPayment_WebView.Navigated += WebViewSIBSNavigatedEvent;
     }
 
     private async void PayWithSIBS()
@@ -105,12 +105,12 @@ public partial class SibsCardPaymentPage : ContentPage
 
     private async void BackArrow_Clicked(object sender, EventArgs e)
     {
-        var pop = Shell.Current.Navigation.NavigationStack.ToArray();
+        var navigationStack = Shell.Current.Navigation.NavigationStack.ToArray();
         // The current page sits on top of the stack and the page below it is removed too, so the
         // order summary is reached without leaving either payment step behind; this needs at least
         // two pages on the stack.
-        Shell.Current.Navigation.RemovePage(pop[pop.Count() - 1]);
-        Shell.Current.Navigation.RemovePage(pop[pop.Count() - 2]);
+        Shell.Current.Navigation.RemovePage(navigationStack[navigationStack.Count() - 1]);
+        Shell.Current.Navigation.RemovePage(navigationStack[navigationStack.Count() - 2]);
 
         Utils.NavigateToPage("OrderSummaryPage", null, false, isFullPage: false);
     }
