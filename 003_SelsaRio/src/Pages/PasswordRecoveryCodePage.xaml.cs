@@ -64,7 +64,7 @@ public partial class PasswordRecoveryCodePage : ContentPage
         Dispatcher.Dispatch(TurnOffLoadingOverlay);
     }
 
-    private async void SubmitPasswordAsync()
+    private async void SubmitCodeAsync()
     {
         // Empty or blank input never reaches the server. The overlay that the click turned on is
         // cleared here.
@@ -137,7 +137,7 @@ public partial class PasswordRecoveryCodePage : ContentPage
     private void ButtonNext_Clicked(object sender, EventArgs e)
     {
         EnableLoadingOverlay();
-        SubmitPasswordAsync();
+        SubmitCodeAsync();
     }
 
     private void ResendCode_Button_Clicked(object sender, EventArgs e)

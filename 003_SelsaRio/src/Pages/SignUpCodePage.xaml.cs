@@ -14,17 +14,15 @@ public partial class SignUpCodePage : ContentPage
         InitializeComponent();
     }
 
-    private async void SendSMSCode(string PhoneNubmer)
+    private async void SendSMSCode(string phoneNumber)
     {
         var number = SignUp.SignUpPhoneNumberPage.UserPhoneNumber;
-
-        bool userExists = false;
 
         string? validationCode = null;
 
         await Task.Run(() =>
         {
-            userExists = ApplicationManager.Instance.LoyaltyManager.UsersExist(number, out validationCode);
+            ApplicationManager.Instance.LoyaltyManager.UsersExist(number, out validationCode);
         });
 
         ValidationCode = validationCode;

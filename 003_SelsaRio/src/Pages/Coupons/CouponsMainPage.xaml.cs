@@ -63,12 +63,12 @@ public partial class CouponsMainPage : ContentPage
 
         // Each item Border inherits its ChallengeModel from the ItemTemplate binding; other
         // senders are ignored.
-        if (border.BindingContext is ChallengeModel selectedPromo)
+        if (border.BindingContext is ChallengeModel selectedChallenge)
         {
             // The overlay stays on while navigating; OnAppearing reloads and turns it off when the
             // user returns.
             EnableLoadingOverlay();
-            var navigationParams = new Dictionary<string, object> { { "SelectedChallenge", selectedPromo } };
+            var navigationParams = new Dictionary<string, object> { { "SelectedChallenge", selectedChallenge } };
             await Shell.Current.GoToAsync(nameof(CouponDetailsPage), true, navigationParams);
 
         }

@@ -15,9 +15,8 @@ public partial class ProfileMainPage : ContentPage
 
         // If the popup is dismissed without an answer, the result is not a bool, so the account is
         // left untouched, as with a "no".
-        if (result is bool)
+        if (result is bool option)
         {
-            bool option = (bool)result;
             if (option)
             {
                 Dispatcher.Dispatch(() => EnableLoadingOverlay());
@@ -129,9 +128,8 @@ public partial class ProfileMainPage : ContentPage
 
         var result = await this.ShowPopupAsync(popup);
 
-        if (result is bool)
+        if (result is bool option)
         {
-            bool option = (bool)result;
             if (option)
             {
                 ApplicationManager.Instance.UserLogout();

@@ -295,20 +295,20 @@ namespace SelsaRio.Pages.Profile
         {
             foreach (var child in parent.Children)
             {
-                if (child is Microsoft.Maui.Controls.Button)
+                if (child is Microsoft.Maui.Controls.Button button)
                 {
-                    (child as Microsoft.Maui.Controls.Button).IsEnabled = false;
+                    button.IsEnabled = false;
                     continue;
                 }
-                if (child is Microsoft.Maui.Controls.Entry)
+                if (child is Microsoft.Maui.Controls.Entry entry)
                 {
-                    (child as Microsoft.Maui.Controls.Entry).IsEnabled = false;
+                    entry.IsEnabled = false;
                     continue;
                 }
 
-                if (child is Microsoft.Maui.Controls.Layout)
+                if (child is Microsoft.Maui.Controls.Layout layout)
                 {
-                    DisableAllControls(child as Microsoft.Maui.Controls.Layout);
+                    DisableAllControls(layout);
                 }
             }
         }

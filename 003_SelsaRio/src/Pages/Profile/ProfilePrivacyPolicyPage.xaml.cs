@@ -42,7 +42,7 @@ public partial class ProfilePrivacyPolicyPage
         {
             // The viewport wrapper is applied before binding, so the HTML WebView receives the
             // finished markup in one change notification.
-            WebContent = (UnifiedUtils.AddHtmlViewport(model.Content.ToString()));
+            WebContent = UnifiedUtils.AddHtmlViewport(model.Content);
             TurnOffLoadingOverlay();
         });
     }

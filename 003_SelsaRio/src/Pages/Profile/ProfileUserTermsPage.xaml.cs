@@ -46,7 +46,7 @@ public partial class ProfileUserTermsPage : ContentPage
             {
                 // Content is wrapped by AddHtmlViewport before binding; the WebView reads it
                 // through the WebContent binding.
-                WebContent = UnifiedUtils.AddHtmlViewport(model.Content.ToString());
+                WebContent = UnifiedUtils.AddHtmlViewport(model.Content);
                 TurnOffLoadingOverlay();
             });
     }
